@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class TBExplosion : MonoBehaviour
+{
+	void Start()
+	{
+	}
+	
+	void Update()
+	{
+	}
+}

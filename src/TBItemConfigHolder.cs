@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TBItemConfigHolder : MonoBehaviour {
+
+    public TBItemConfig itemConfig;
+    public TBHoming homing;
+}

@@ -1,0 +1,56 @@
+// Stand-in for the engine's Component and Behaviour: the object a script sits on, its shortcuts and enabled flag.
+using System;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject go;
+		public GameObject gameObject { get { return go; } internal set { go = value; } }
+		public Transform transform { get { return go.transform; } }
+		public override string name { get { return go.name; } set { go.name = value; } }
+		public string tag { get { return go.tag; } set { go.tag = value; } }
+		public bool CompareTag(string t) { return go.tag == t; }
+
+		public T GetComponent<T>() { return go.GetComponent<T>(); }
+		public Component GetComponent(Type type) { return go.GetComponent(type); }
+		public Component GetComponent(string type) { return go.GetComponent(type); }
+		public Component[] GetComponents(Type type) { return go.GetComponents(type); }
+		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
+		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
+		public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return go.GetComponentsInChildren(type, includeInactive); }
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
+
+		public Rigidbody rigidbody { get { return go.rigidbody; } }
+		public Collider collider { get { return go.collider; } }
+		public Renderer renderer { get { return go.renderer; } }
+		public AudioSource audio { get { return go.audio; } }
+		public Animation animation { get { return go.animation; } }
+		public Camera camera { get { return go.camera; } }
+		public ConstantForce constantForce { get { return go.constantForce; } }
+		public GUITexture guiTexture { get { return go.guiTexture; } }
+		public ParticleSystem particleSystem { get { return go.particleSystem; } }
+
+		// Called by the player loop once a frame while the object is active (animation, audio, agents advance here).
+		internal virtual void EngineFrame() {}
+		// Called on a fresh copy made by Instantiate, so that it can copy what it must not share with the original.
+		internal virtual void AfterCopy() {}
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool isEnabled = true;
+		public bool enabled
+		{
+			get { return isEnabled; }
+			set
+			{
+				if (value == isEnabled) return;
+				isEnabled = value;
+				Engine.EnabledChanged(this);
+			}
+		}
+	}
+}

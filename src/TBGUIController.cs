@@ -428,7 +428,7 @@ public class TBGUIController : MonoBehaviour
 					MeldaToSettings.musicPlayer.ExitEditMode();
 
 					TBEditor.DeactivateEditingMode();
-					tbMainCamera.SwitchToDrivingCamera();
+					tbMainCamera.SwitchToDrivingCamera(tbMainCamera.chosenPOV);
 
 					if (TBEditor.activeEditor.levelIsEditable) {
 						if(menuShowing) {
@@ -871,7 +871,7 @@ public class TBGUIController : MonoBehaviour
 				MeldaToSettings.musicPlayer.ExitEditMode();
 				
 				TBEditor.DeactivateEditingMode();
-				tbMainCamera.SwitchToDrivingCamera();
+				tbMainCamera.SwitchToDrivingCamera(tbMainCamera.chosenPOV);
 				
 				if (TBEditor.activeEditor.levelIsEditable) {
 					if(menuShowing) {

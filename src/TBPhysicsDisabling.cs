@@ -42,6 +42,7 @@ public class TBPhysicsDisabling : MonoBehaviour {
 	}
 	
 	
+	void OnEditorModeChanged(){ OnEditorModeChanged(false); }
 	void OnEditorModeChanged(bool active = false){
 		Rigidbody rb = GetComponentInChildren<Rigidbody>();
 		if (active){

@@ -708,7 +708,7 @@ public class TBRobot : TBLivingObject {
 						if (hit.rigidbody != null && hit.rigidbody.isKinematic == false)
 						{
 							float pushForce = 2250f;
-							if (TBSystemSettings.DeviceLevel < EDeviceType.Active)
+							if (TBSystemSettings.DeviceLevel < TBSystemSettings.Device_Performance.High)
 							{
 								pushForce = 1500f;
 							}

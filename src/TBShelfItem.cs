@@ -56,9 +56,9 @@ public class TBShelfItem : TBGUIElement{
 	void ConstrainCurrentAmountPerDevice(){
 		// baseline 100% shelf items on laptop, 75% on iPad, 33% on iPhone
 		float factor = 1.0f;
-		if(TBSystemSettings.DeviceLevel < TBSystemSettings.DeviceLevelEnum.DESKTOP){
+		if(TBSystemSettings.DeviceLevel < TBSystemSettings.Device_Performance.High){
 			factor = 0.75f;
-			if(TBSystemSettings.DeviceLevel < TBSystemSettings.DeviceLevelEnum.TABLET){
+			if(TBSystemSettings.DeviceLevel < TBSystemSettings.Device_Performance.Medium){
 				factor = 0.33f;
 			}
 		}

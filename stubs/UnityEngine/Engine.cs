@@ -54,7 +54,7 @@ namespace UnityEngine
 			Type t;
 			if (!types.TryGetValue(name, out t))
 			{
-				t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null && typeof(Component).IsAssignableFrom(x));
+				t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(x => x.Name == name && typeof(Component).IsAssignableFrom(x));
 				types[name] = t;
 			}
 			return t;

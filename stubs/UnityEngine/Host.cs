@@ -18,6 +18,8 @@ namespace UnityEngine
 			Application.quitRequested = false; Application.loadedLevel = -1; Application.targetFrameRate = 0;
 			Application.persistentDataPath = dataPath;
 			PlayerPrefs.Forget();
+			RenderTexture.Reset();
+			Physics.Reset();
 			SetScreen(1024, 768, 132);
 			SetDevice("PC", 4096, 1024);
 		}

@@ -31,16 +31,19 @@ public static partial class Levels
 	{
 		Host.RegisterPrefab("ItemBlock", () => Item("ItemBlock", null, Vector3.zero, new Vector3(3, 3, 3), 3));
 		Host.RegisterPrefab("ItemWall", () => Item("ItemWall", null, Vector3.zero, new Vector3(6, 3, 1), 6));
+		// A living dog: TBDog's agent root with its body (a TBDog can be deactivated before its Start, as the shelf does).
 		Host.RegisterPrefab("ItemDog", () =>
 		{
-			GameObject dog = Thing("ItemDog", null, 0, 0, new Vector3(1, 1, 1.6f));
+			GameObject dog = Scene.Obj("ItemDog");
 			dog.tag = "Dog";
-			Body(dog, 10, 3, dog);
-			DogParts(dog);
-			TBNewDog n = dog.AddComponent<TBNewDog>();
-			n.minDogSpeed = 5; n.slowdownDistance = 10; n.ignoreDistance = 14; n.ignoreCountdown = 3; n.chaseUntilExhausted = 12;
-			n.RBForceMultiplier = 10; n.RBTorqueMultiplier = 2; n.dodgeProbabilityIncrease = 0.2f;
-			n.attackAudio = Sounds("itemDogAttack", 2); n.barkAudio = Sounds("itemDogBark", 2); n.dogExcited = Scene.Sound("itemDogExcited", 0.8f);
+			TBDog d = dog.AddComponent<TBDog>();
+			d.minAgentSpeed = 5; d.slowdownDistance = 10; d.maxDistToWarpToRB = 8; d.ignoreDistance = 14; d.ignoreCountdown = 3;
+			d.chaseUntilExhausted = 12; d.RBForceMultiplier = 60; d.RBTorqueMultiplier = 2; d.dodgeProbabilityIncrease = 0.2f;
+			d.attackAudio = Sounds("itemDogAttack", 2); d.barkAudio = Sounds("itemDogBark", 2); d.dogExcited = Scene.Sound("itemDogExcited", 0.8f);
+			GameObject body = Thing("DogBody", dog.transform, 0, 0, new Vector3(1, 1, 1.6f));
+			Body(body, 10, 3, dog);
+			body.AddComponent<TBDogNotifyOnCollision>();
+			DogParts(body);
 			return dog;
 		});
 		// A pad with a trigger zone on it that plays its clips while the car is inside.
@@ -118,10 +121,10 @@ public static partial class Levels
 		GameObject level = Scene.Obj("Level");
 		level.tag = "TopLevelContainer";
 		GameObject ground = Scene.Obj("Ground", level.transform, Vector3.zero, 8);
-		Scene.Box(ground, new Vector3(240, 1, 240)).center = new Vector3(0, -0.5f, 0);
 		Scene.Mesh(ground);
+		// The editor turns its ground collider into a trigger while editing; the ground's own box stays solid.
 		GameObject groundCollider = Scene.Obj("GroundCollider", ground.transform, Vector3.zero, 8);
-		Scene.Box(groundCollider, new Vector3(240, 1, 240)).center = new Vector3(0, -0.5f, 0);
+		foreach (GameObject go in new[] { ground, groundCollider }) Scene.Box(go, new Vector3(240, 10, 240)).center = new Vector3(0, -5, 0);
 		GameObject topLeft = Scene.Obj("topLeftEdgeMarker", null, new Vector3(-100, 0, 100));
 		GameObject bottomRight = Scene.Obj("bottomRightEdgeMarker", null, new Vector3(100, 0, -100));
 		for (int i = 0; i < 2; i++)
@@ -166,10 +169,12 @@ public static partial class Levels
 		ctl.whiteBackdrop = Scene.Obj("WhiteBackdrop", g, new Vector3(0, 0, 1), 9);
 		Scene.Mesh(ctl.whiteBackdrop).transform.localScale = new Vector3(14, 8, 1);
 		Button("GoHomeButton", g, TBGUIElement.ScreenAlignment.TopLeft, 20, 20);
-		Button("RestoreButton", g, TBGUIElement.ScreenAlignment.TopRight, 20, 140);
+		// These two play their own sound (clean-up, car lift) instead of the button's.
+		Button("RestoreButton", g, TBGUIElement.ScreenAlignment.TopRight, 20, 140).dontPlaySound = true;
+		// Editing GUI only in the editable level: leaving edit mode brings the driving buttons back only there.
 		if (editable)
 		{
-			Button("DriveEditToggleButton", g, TBGUIElement.ScreenAlignment.TopRight, 20, 20);
+			Button("DriveEditToggleButton", g, TBGUIElement.ScreenAlignment.TopRight, 20, 20).dontPlaySound = true;
 			Button("GoBackButton", g, TBGUIElement.ScreenAlignment.TopLeft, 20, 20);
 			Transform trash = Button("DeleteButton", g, TBGUIElement.ScreenAlignment.TopRight, 20, 20).transform;
 			ctl.trashCanClosed = Scene.Obj("TrashCanClosed", trash, Vector3.zero, 9);
@@ -194,10 +199,12 @@ public static partial class Levels
 			ctl.ShelfArrowAnim = Scene.Anim(arrow, Scene.Clip("ShelfArrow", 0.8f));
 			arrow.AddComponent<TBAlignable>().alignment = TBAlignable.Alignment.Right;
 
-			// The shelf fills the bottom 200 px; its items start 380 px from the left, 400 px apart.
+			// The shelf fills the bottom 200 px; its items start at x 132 px, 400 px apart.
 			GameObject shelf = Scene.Obj("ShelfRoot", g, new Vector3(0, 0, 10), 9);
 			Scene.Box(shelf, new Vector3(10.24f, 2, 0.1f));
-			Scene.Audio(shelf, Scene.Sound("shelfScroll", 1f)).loop = true;
+			AudioSource scrollSound = Scene.Audio(shelf, Scene.Sound("shelfScroll", 1f));
+			scrollSound.loop = true;
+			scrollSound.Play();
 			ctl.ShelfItemsAnim = Scene.Anim(shelf, Scene.Clip("ShelfItems", 0.8f));
 			TBGUIScrollable scroll = shelf.AddComponent<TBGUIScrollable>();
 			scroll.ScreenEdge = TBGUIElement.ScreenAlignment.BottomLeft;
@@ -213,7 +220,8 @@ public static partial class Levels
 				c.amountInShelf = i == 2 ? 2 : 4;
 				c.IconIndexX = i;
 			}
-			Scene.Obj("Preload").AddComponent<TBPreloadObjects>().PreloadThese = shelfPrefabs;
+			// Not the dog: its Start moves the body out of the root that the preloader destroys.
+			Scene.Obj("Preload").AddComponent<TBPreloadObjects>().PreloadThese = new[] { "ItemBlock", "ItemWall", "ItemTrigger" };
 		}
 
 		GameObject ed = Scene.Obj("Editor");

@@ -121,8 +121,10 @@ public class TBDraggable : TBIDraggable {
 		controller.reenableAllOtherObjectsAfterDrag(dragged);
 	}
 
+	// A fresh instance: dragged at once, and it joins the editor's lists.
 	public void SetUpForDraggingFromShelf(TBGUIController.VirtualTouch newTouch) {
 		DragBegin(newTouch);
+		TBEditor.activeEditor.StartCoroutine("DeferredRefreshLists");
 	}
 
 	// Sets the object down on what is below it (only the ground when DropToLowest).

@@ -18,7 +18,8 @@ namespace UnityEngine
 		public static Camera main { get { return Engine.Active<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); } }
 		public static Camera mainCamera { get { return main; } }
 
-		public float near { get { return nearClipPlane; } set { nearClipPlane = value; } }
+		// The engine keeps the near plane in front of the camera.
+		public float near { get { return nearClipPlane; } set { nearClipPlane = Mathf.Max(value, 0.01f); } }
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }
 		public float aspect { get { return pixelWidth / (float)pixelHeight; } }

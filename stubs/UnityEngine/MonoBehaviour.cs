@@ -27,7 +27,7 @@ namespace UnityEngine
 				IEnumerator top = stack.Peek();
 				bool more;
 				try { more = top.MoveNext(); }
-				catch (Exception e) { Engine.Report(e); more = false; stack.Clear(); }
+				catch (Exception e) { Engine.Report(e); stack.Clear(); break; }
 				if (!more) { stack.Pop(); continue; }
 				object y = top.Current;
 				if (y is IEnumerator) { stack.Push((IEnumerator)y); continue; }

@@ -10,7 +10,7 @@ namespace UnityEngine
 
 	public class Rigidbody : Component
 	{
-		public float mass = 1, drag;
+		public float mass = 1, drag, angularDrag = 0.05f;
 		public bool useGravity = true, detectCollisions = true;
 		public RigidbodyConstraints constraints;
 		public float sleepVelocity = 0.14f, sleepAngularVelocity = 0.14f;
@@ -98,7 +98,7 @@ namespace UnityEngine
 			v *= Mathf.Clamp01(1 - drag * dt);
 			t = t * dt + dw;
 			w += new Vector3(t.x / inertia.x, t.y / inertia.y, t.z / inertia.z);
-			w = Vector3.ClampMagnitude(w * Mathf.Clamp01(1 - 0.05f * dt), 7);
+			w = Vector3.ClampMagnitude(w * Mathf.Clamp01(1 - angularDrag * dt), 7);
 			if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
 			transform.position += v * dt;
 			if (w.sqrMagnitude > 0) transform.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w) * transform.rotation;

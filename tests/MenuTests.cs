@@ -16,9 +16,9 @@ public class MenuTests
 	[Fact]
 	public void MenuFlowFromStartButtonToDriveLevel()
 	{
-		Play play = Play.Run("seed 1\nlevel Intro\nwait 1\ntap startButton\nwait 2.5\ntap char2\nwait 4.5\ntap worldSign\nwait 2\ndump");
+		Play play = Play.Run("seed 1\nlevel Intro\nwait 1\ntap startButton\nwait 2.5\ntap char2\nwait 4.5\ntap worldSign\nwait 2");
 		Assert.True(play.Has("Facade.TrackEvent(Scene Loaded, {sceneName=Drive, chosenPlayer=CarWithCharacter2}, True)"));
-		Assert.True(play.Has("\n  TBEditor"));
+		Assert.Equal(2, play.Get("UnityEngine.Application", "loadedLevel"));
 		Assert.False(play.Has("Exception"));
 	}
 }

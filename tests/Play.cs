@@ -1,7 +1,8 @@
-// Runs an input script through the example, as `dotnet run --project example` would, in a fresh load of
-// the game's assemblies so that no static state passes from one test to the next.
+// Plays input scripts through the example's Runner, as `dotnet run --project example` would, in a fresh
+// load of the game's assemblies so that no static state passes from one test to the next.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 
@@ -9,28 +10,64 @@ public sealed class Play : AssemblyLoadContext
 {
 	static readonly string[] Fresh = { "Example", "Assembly-CSharp", "UnityEngine", "Plugins" };
 	readonly string dir = Path.GetDirectoryName(typeof(Play).Assembly.Location);
+	readonly StringWriter output = new StringWriter();
+	object runner;
 
-	Play() : base(true) {}
+	Play() : base(true) { foreach (string name in Fresh) LoadFromAssemblyName(new AssemblyName(name)); }
 
 	protected override Assembly Load(AssemblyName name)
 	{
 		return Array.IndexOf(Fresh, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(dir, name.Name + ".dll")) : null;
 	}
 
-	public string Output;
-	public string DataDir;
+	public string DataDir { get; private set; }
+	public string Output { get { return output.ToString(); } }
+	public bool Has(string text) { return Output.Contains(text); }
 
 	// The data folder is new for each play unless one is handed on (to see what a run before left there).
 	public static Play Run(string script, string dataDir = null)
 	{
 		Play play = new Play { DataDir = dataDir ?? Directory.CreateTempSubdirectory("cargame-test").FullName };
-		StringWriter output = new StringWriter();
-		Type runner = play.LoadFromAssemblyName(new AssemblyName("Example")).GetType("Runner");
-		runner.GetMethod("Run").Invoke(null, new object[] { play.DataDir, new StringReader(script), output });
-		play.Output = output.ToString();
-		play.Unload();
-		return play;
+		play.runner = Activator.CreateInstance(play.Type("Runner"), play.DataDir);
+		return play.Then(script);
 	}
 
-	public bool Has(string text) { return Output.Contains(text); }
+	public Play Then(string script)
+	{
+		TextWriter console = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			foreach (string line in script.Split('\n'))
+				runner.GetType().GetMethod("Execute").Invoke(runner, new object[] { line });
+		}
+		finally { Console.SetOut(console); }
+		return this;
+	}
+
+	public Type Type(string name)
+	{
+		return Assemblies.Select(a => a.GetType(name)).First(t => t != null);
+	}
+
+	const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+	// A field or property of a class (static) or of the component of that class on the named object.
+	public object Get(string type, string member, string objectName = null)
+	{
+		object target = null;
+		if (objectName != null)
+		{
+			object go = Type("UnityEngine.GameObject").GetMethod("Find").Invoke(null, new object[] { objectName });
+			target = go.GetType().GetMethod("GetComponent", new[] { typeof(string) }).Invoke(go, new object[] { type });
+		}
+		for (Type t = Type(type); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(member, All);
+			if (f != null) return f.GetValue(target);
+			PropertyInfo p = t.GetProperty(member, All);
+			if (p != null) return p.GetValue(target);
+		}
+		throw new MissingMemberException(type, member);
+	}
 }

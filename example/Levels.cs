@@ -89,6 +89,7 @@ public static partial class Levels
 		menu.whiteBackdrop = Scene.Obj("whiteBackdrop", ui, new Vector3(0, 0, 5), 9);
 		Scene.Mesh(menu.whiteBackdrop);
 		menu.startButton = MenuButton("startButton", ui, new Vector3(0, 0, 10), "startClick");
+		menu.startButton.GetComponent<TBMenuButton>().bRotateOnPress = true;
 		menu.backToIntroButton = MenuButton("backButton", ui, new Vector3(-4, 3, 10), "backClick");
 		menu.backToCharacterSelectionButton = MenuButton("backToCharactersButton", ui, new Vector3(-4, 3, 10), "backClick");
 

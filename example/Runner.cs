@@ -49,7 +49,7 @@ public class Runner
 		switch (a[0])
 		{
 			case "screen": Host.SetScreen(int.Parse(a[1]), int.Parse(a[2]), F(a[3])); break;
-			case "device": Host.SetDevice(a[1], int.Parse(a[2]), int.Parse(a[3])); break;
+			case "device": Host.SetDevice(string.Join(" ", a, 1, a.Length - 3), int.Parse(a[a.Length - 2]), int.Parse(a[a.Length - 1])); break;
 			case "seed": UnityEngine.Random.seed = int.Parse(a[1]); break;
 			case "data": Init(a[1]); break;
 			case "level": Host.LoadLevel(a[1]); break;

@@ -258,6 +258,7 @@ public static partial class Levels
 		fc.CaptureRootFolder = Application.persistentDataPath;
 		fc.CaptureWidth = 320;
 		fc.CaptureHeight = 240;
+		fc.CaptureFramerate = 10;
 
 		if (!editable) DriveThings(level.transform);
 	}

@@ -21,4 +21,27 @@ public class MenuTests
 		Assert.Equal(2, play.Get("UnityEngine.Application", "loadedLevel"));
 		Assert.False(play.Has("Exception"));
 	}
+
+	[Fact]
+	public void TapOnNothingKeepsSceneSelectionEscapeStepsBackAndEditorSignTakesTheBoy()
+	{
+		Play play = Play.Run("seed 1\nlevel Intro\nwait 1\ntap startButton\nwait 2.5\ntap char2\nwait 4.5\ntap 50 50\nwait 0.5");
+		Assert.Equal("SceneSelection", play.Get("TBMenu", "displayState", "Menu Camera").ToString());
+		Assert.False(play.Has("Scene Loaded"));
+		play.Then("key Escape\nwait 2");
+		Assert.Equal("CharacterSelection", play.Get("TBMenu", "displayState", "Menu Camera").ToString());
+		play.Then("tap char1\nwait 4.5\ntap editorSign\nwait 2");
+		Assert.True(play.Has("Facade.TrackEvent(Scene Loaded, {sceneName=Editor, chosenPlayer=CarWithCharacter}, True)"));
+		Assert.Equal(3, play.Get("UnityEngine.Application", "loadedLevel"));
+		Assert.StartsWith("CarWithCharacter (", play.Get("TBMainCamera", "follow", "Main Camera").ToString());
+		Assert.False(play.Has("Exception"));
+	}
+
+	[Fact]
+	public void EscapeAtTheStartQuitsAndTheRunStops()
+	{
+		Play play = Play.Run("seed 1\nlevel Intro\nwait 1\nkey Escape\nwait 1");
+		Assert.True((bool)play.Get("UnityEngine.Host", "QuitRequested"));
+		Assert.True((float)play.Get("UnityEngine.Time", "time") < 1.1f);
+	}
 }

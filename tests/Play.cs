@@ -52,14 +52,15 @@ public sealed class Play : AssemblyLoadContext
 
 	const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
-	// A field or property of a class (static) or of the component of that class on the named object.
+	// A field or property of a class (static) or of the component of that class on the named object
+	// (engine components by full name, e.g. UnityEngine.Transform).
 	public object Get(string type, string member, string objectName = null)
 	{
 		object target = null;
 		if (objectName != null)
 		{
 			object go = Type("UnityEngine.GameObject").GetMethod("Find").Invoke(null, new object[] { objectName });
-			target = go.GetType().GetMethod("GetComponent", new[] { typeof(string) }).Invoke(go, new object[] { type });
+			target = go.GetType().GetMethod("GetComponent", new[] { typeof(string) }).Invoke(go, new object[] { type.Substring(type.LastIndexOf('.') + 1) });
 		}
 		for (Type t = Type(type); t != null; t = t.BaseType)
 		{

@@ -167,11 +167,11 @@ public static partial class Levels
 		Scene.Mesh(Scene.Obj("GroundDecal", level, new Vector3(-12, 0.01f, -8))).gameObject.AddComponent<TBGroundDrawTest>();
 		Scene.Obj("ProximityTrigger", level, new Vector3(-26, 0, 10)).AddComponent<TBProximityTrigger>();
 
-		// Boxes held as one body, falling, until something they hit frees them.
+		// A row of boxes held as one body, falling, until something it hits frees them (bodies do not stack here).
 		GameObject stack = Scene.Obj("BoxStack", level, new Vector3(12, 2, 12));
 		for (int i = 0; i < 3; i++)
 		{
-			GameObject box = Scene.Obj("StackBox" + i, stack.transform, new Vector3(i % 2 - 0.5f, i / 2, 0));
+			GameObject box = Scene.Obj("StackBox" + i, stack.transform, new Vector3(i - 1, 0, 0));
 			Scene.Box(box, Vector3.one);
 			Scene.Mesh(box);
 			box.AddComponent<Rigidbody>();

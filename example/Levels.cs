@@ -27,6 +27,7 @@ public static partial class Levels
 			player.as2 = Scene.Audio(Scene.Obj("as2", go.transform), null);
 			player.as2.gameObject.AddComponent<AudioLowPassFilter>();
 			player.asExtra = Scene.Audio(Scene.Obj("asExtra", go.transform), null);
+			player.asExtra.loop = true;
 			player.mainTheme = Scene.Sound("mainTheme", 9.6f);
 			player.introLoop = Scene.Sound("introLoop", 9.6f);
 			player.randomLoops = new List<AudioClip>();

@@ -119,6 +119,7 @@ public class Runner
 			Camera cam = CameraFor(go);
 			sb.Append(Path(go.transform)).Append(" at ").Append(V(go.transform.position));
 			if (cam != null) sb.Append(" screen ").Append(V(cam.WorldToScreenPoint(go.transform.position)));
+			sb.Append(" rot ").Append(V(go.transform.eulerAngles));
 			sb.AppendLine();
 			foreach (Component c in go.GetComponents(typeof(Component)).Skip(1))
 				sb.Append("  ").Append(c.GetType().Name).Append(State(c)).AppendLine();
@@ -139,6 +140,7 @@ public class Runner
 	static string Show(object v)
 	{
 		if (v is Vector3) return V((Vector3)v);
+		if (v is Quaternion) return V(((Quaternion)v).eulerAngles);
 		if (v is UnityEngine.Object) return ((UnityEngine.Object)v) ? ((UnityEngine.Object)v).name : "null";
 		if (v is Array) return "[" + ((Array)v).Length + "]";
 		return Convert.ToString(v, CultureInfo.InvariantCulture) ?? "null";

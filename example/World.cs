@@ -74,9 +74,10 @@ public static partial class Levels
 		GameObject car = Scene.Obj(name, null, new Vector3(0, 0.2f, 0));
 		car.tag = "Player";
 		car.AddComponent<Rigidbody>().mass = 2000;
-		GameObject hull = Scene.Obj("Collider", car.transform, new Vector3(0, 0.9f, 0));
+		// The hull reaches up to where the dogs look for the car.
+		GameObject hull = Scene.Obj("Collider", car.transform, new Vector3(0, 1.3f, 0));
 		hull.tag = "PlayerCollider";
-		Scene.Box(hull, new Vector3(2, 1, 4));
+		Scene.Box(hull, new Vector3(2, 1.8f, 4));
 		Transform mesh = Scene.Obj("Mesh", car.transform).transform;
 		Scene.Mesh(Scene.Obj("car_Frame", Scene.Obj("Body", mesh).transform, new Vector3(0, 0.9f, 0))).transform.localScale = new Vector3(2, 1, 4);
 		CarWheel[] wheels = new CarWheel[4];

@@ -687,7 +687,12 @@ public class TBRobot : TBLivingObject {
 		
 		if (MyState == RobotState.Working)
 		{
-			if (Time.time > timeToCheckIfStuck && HandleStuck())
+			float edgeAngle;
+			if (AvoidEdges(out edgeAngle))
+			{
+				MyState = RobotState.AvoidingEdge;
+			}
+			else if (Time.time > timeToCheckIfStuck && HandleStuck())
 			{
 				print("i feel stuck");
 			}

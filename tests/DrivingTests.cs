@@ -82,13 +82,13 @@ public class DrivingTests
 	[Fact]
 	public void CameraZoomsOutWithSpeedInsideWorldEdges()
 	{
-		Play play = Play.Run("seed 1\nlevel Drive\nwait 1\ndown 512 700\nwait 5\ndump");
+		Play play = Play.Run("seed 1\nlevel Drive\nwait 1\ndown 512 700\nwait 5");
 		dynamic cam = Obj(play, "Main Camera");
 		float speed = Velocity(play).magnitude;
 		Assert.InRange((float)cam.transform.position.y, 23f * speed * 0.09f - 1f, 23f * speed * 0.09f + 1f);
 		Assert.Equal(-2.2f, (float)cam.transform.position.z, 2);
-		Assert.Contains("\nMain Camera/GUIObjectCam at", play.Output);
 		dynamic gui = Obj(play, "GUIObjectCam").camera;
+		Assert.Equal("Main Camera", gui.transform.parent.name);
 		Assert.Equal(1 << 16, (int)gui.cullingMask);
 		Assert.Equal(2f, (float)gui.depth);
 	}
@@ -182,8 +182,11 @@ public class DrivingTests
 		Assert.Equal(1000f, Get(play, "UnityEngine.AudioLowPassFilter", "cutoffFrequency", "as2"));
 		Assert.True(Get(play, "UnityEngine.AudioLowPassFilter", "enabled", "as1"));
 		play.Then("wait 1\nkey Escape\nwait 1");
-		Assert.Equal(22000f, Get(play, "UnityEngine.AudioLowPassFilter", "cutoffFrequency", "as1"));
-		Assert.False(Get(play, "UnityEngine.AudioLowPassFilter", "enabled", "as2"));
+		foreach (string source in new[] { "as1", "as2" })
+		{
+			Assert.Equal(22000f, Get(play, "UnityEngine.AudioLowPassFilter", "cutoffFrequency", source));
+			Assert.False(Get(play, "UnityEngine.AudioLowPassFilter", "enabled", source));
+		}
 	}
 
 	// music_enabled 0 in the player prefs keeps the music off.

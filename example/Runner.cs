@@ -64,8 +64,8 @@ public class Runner
 				break;
 			case "touch2":
 				Vector2 p1 = new Vector2(F(a[1]), F(a[2])), p2 = new Vector2(F(a[3]), F(a[4]));
-				if (Input.touchCount == 0) { Host.FingerDown(0, p1); Host.FingerDown(1, p2); }
-				else { Host.FingerMove(0, p1); Host.FingerMove(1, p2); }
+				if (Input.touchCount == 0) Host.FingerDown(0, p1); else Host.FingerMove(0, p1);
+				if (Input.touchCount < 2) Host.FingerDown(1, p2); else Host.FingerMove(1, p2);
 				Host.Step();
 				break;
 			case "lift2": Host.FingerUp(0, Input.mousePosition); Host.FingerUp(1, Input.touchCount > 1 ? Input.GetTouch(1).position : Vector2.zero); Host.Frames(2); break;

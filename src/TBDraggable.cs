@@ -176,8 +176,6 @@ public class TBDraggable : TBIDraggable {
 			MyShelfItem.RestoreItem();
 		}
 		editor.allItemConfigHolders.Remove(GetComponent<TBItemConfigHolder>());
-		// inactive at once, so a list refresh before the destroy leaves it out
-		gameObject.SetActive(false);
 		Destroy(gameObject);
 		if (refreshlists) {
 			editor.StartCoroutine("DeferredRefreshLists");

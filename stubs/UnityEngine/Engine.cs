@@ -284,9 +284,9 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in Running()) if (!b.destroyed && b.enabled) Call(b, "LateUpdate");
 			foreach (Component c in Active<Component>().ToArray()) if (!c.destroyed) c.EngineFrame();
 			foreach (MonoBehaviour b in Running()) if (!b.destroyed && b.enabled) Call(b, "OnGUI");
-			RunCoroutines(true);
 			foreach (KeyValuePair<Object, float> p in pendingDestroys.ToArray())
 				if (p.Value <= Time.time) { pendingDestroys.Remove(p); DestroyNow(p.Key); }
+			RunCoroutines(true);
 			if (pendingLevel >= 0) LoadLevelNow(pendingLevel);
 			Input.EndFrame();
 		}

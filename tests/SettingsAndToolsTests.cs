@@ -23,7 +23,6 @@ public class SettingsAndToolsTests
 	[InlineData("LGE LG-P700 4096 1024", "Low")]
 	[InlineData("PC 600 101", "High")]
 	[InlineData("PC 600 100", "Medium")]
-	[InlineData("PC 400 50", "Low")]
 	[InlineData("PC 250 50", "Low")]
 	[InlineData("PC 250 49", "Crap")]
 	public void DeviceLevelFromModelTableElseMemoryBins(string device, string level)

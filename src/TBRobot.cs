@@ -688,7 +688,7 @@ public class TBRobot : TBLivingObject {
 		if (MyState == RobotState.Working)
 		{
 			float edgeAngle;
-			if (AvoidEdges(out edgeAngle))
+			if (AvoidEdges(out edgeAngle) && Mathf.Abs(edgeAngle) > 5f)
 			{
 				MyState = RobotState.AvoidingEdge;
 			}

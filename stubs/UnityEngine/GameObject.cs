@@ -80,7 +80,6 @@ namespace UnityEngine
 
 		public static GameObject Find(string name) { return Engine.SceneObjects().FirstOrDefault(go => go.activeInHierarchy && go.name == name); }
 		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.SceneObjects().Where(go => go.activeInHierarchy && go.tag == tag).ToArray(); }
 
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }

@@ -50,7 +50,7 @@ public sealed class Play : AssemblyLoadContext
 		return Assemblies.Select(a => a.GetType(name)).First(t => t != null);
 	}
 
-	const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+	const BindingFlags Members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
 	// A field or property of a class (static) or of the component of that class on the named object
 	// (engine components by full name, e.g. UnityEngine.Transform).
@@ -64,9 +64,9 @@ public sealed class Play : AssemblyLoadContext
 		}
 		for (Type t = Type(type); t != null; t = t.BaseType)
 		{
-			FieldInfo f = t.GetField(member, All);
+			FieldInfo f = t.GetField(member, Members);
 			if (f != null) return f.GetValue(target);
-			PropertyInfo p = t.GetProperty(member, All);
+			PropertyInfo p = t.GetProperty(member, Members);
 			if (p != null) return p.GetValue(target);
 		}
 		throw new MissingMemberException(type, member);

@@ -230,7 +230,7 @@ namespace UnityEngine
 				result = l;
 				return true;
 			}
-			if (!value.GetType().IsSerializable || value is Delegate) return false;
+			if (!value.GetType().IsDefined(typeof(SerializableAttribute), false) || value is Delegate) return false;
 			object copy = Activator.CreateInstance(value.GetType(), true);
 			foreach (FieldInfo f in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 			{

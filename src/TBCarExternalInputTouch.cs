@@ -343,11 +343,15 @@ public class TBCarExternalInputTouch : CarExternalInput
 			{
 				if (leftWheelIsOnGround || rightWheelIsOnGround)
 				{
-					// Grows only while a tap is held, the car is motionless and at least one rear
-					// wheel is grounded.
+					// Grows while a tap is held, the car is motionless and at least one rear wheel is
+					// grounded; back to 0 once the car moves, so it measures one stuck spell.
 					stuckWithWheelsDownTimer += Time.deltaTime;
 				}
 			}
+		}
+		else if (!isMotionless)
+		{
+			stuckWithWheelsDownTimer = 0;
 		}
 		
 		// flip the car if we've been stuck for too long

@@ -23,9 +23,9 @@ public static partial class Levels
 			GameObject go = Scene.Obj("MusicEngine8Bars");
 			MusicPlayer8bars player = go.AddComponent<MusicPlayer8bars>();
 			player.as1 = Scene.Audio(Scene.Obj("as1", go.transform), null);
-			player.as1.gameObject.AddComponent<AudioLowPassFilter>();
+			player.as1.gameObject.AddComponent<AudioLowPassFilter>().enabled = false;
 			player.as2 = Scene.Audio(Scene.Obj("as2", go.transform), null);
-			player.as2.gameObject.AddComponent<AudioLowPassFilter>();
+			player.as2.gameObject.AddComponent<AudioLowPassFilter>().enabled = false;
 			player.asExtra = Scene.Audio(Scene.Obj("asExtra", go.transform), null);
 			player.asExtra.loop = true;
 			player.mainTheme = Scene.Sound("mainTheme", 9.6f);

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using TelvelixGrowTool;
 using UnityEngine;
 
 public class Runner
@@ -73,6 +74,12 @@ public class Runner
 			case "shake": Host.SetAcceleration(new Vector3(0, 0, 2f)); Host.Step(); Host.SetAcceleration(Vector3.zero); break;
 			case "pause": Host.Pause(true); break;
 			case "resume": Host.Pause(false); break;
+			case "gate": ParentalLock.visible = a[1] == "on"; break;
+			case "webview":
+				if (a[1] == "open") { Facade.OpenWebView(); Host.Pause(true); }
+				else { Host.Pause(false); Facade.CloseWebView(); }
+				break;
+			case "pref": PlayerPrefs.SetInt(a[1], int.Parse(a[2])); break;
 			case "send":
 				GameObject go = GameObject.Find(a[1]);
 				if (go == null) Debug.LogError("send: no object " + a[1]);
@@ -130,9 +137,21 @@ public class Runner
 	{
 		if (c is Rigidbody) return " velocity " + V(((Rigidbody)c).velocity) + " kinematic " + ((Rigidbody)c).isKinematic;
 		if (c is Animation) return " playing " + string.Join(",", ((Animation)c).Cast<AnimationState>().Where(s => ((Animation)c).IsPlaying(s.name)).Select(s => s.name));
-		if (c is AudioSource) { AudioSource s = (AudioSource)c; return " clip " + (s.clip == null ? "-" : s.clip.name) + " playing " + s.isPlaying; }
-		if (c is Renderer) return " enabled " + ((Renderer)c).enabled;
-		if (c is Camera) return " fov " + ((Camera)c).fieldOfView;
+		if (c is AudioSource) { AudioSource s = (AudioSource)c; return " clip " + (s.clip == null ? "-" : s.clip.name) + " playing " + s.isPlaying + " volume " + Show(s.volume); }
+		if (c is AudioLowPassFilter) return " enabled " + ((AudioLowPassFilter)c).enabled + " cutoff " + Show(((AudioLowPassFilter)c).cutoffFrequency);
+		if (c is Renderer)
+		{
+			Material m = ((Renderer)c).sharedMaterial;
+			return " enabled " + ((Renderer)c).enabled + (m == null ? "" : " queue " + m.renderQueue + string.Concat(Host.MaterialFloats(m).Select(p => " " + p.Key + "=" + Show(p.Value))));
+		}
+		if (c is Camera)
+		{
+			Camera cam = (Camera)c;
+			return " fov " + cam.fieldOfView + " near " + Show(cam.nearClipPlane) + " far " + Show(cam.far) + " depth " + Show(cam.depth) + " mask " + cam.cullingMask;
+		}
+		if (c is NavMeshAgent) return " destination " + V(((NavMeshAgent)c).destination) + " speed " + Show(((NavMeshAgent)c).speed);
+		if (c is CarControl) return " grip " + Show(((CarControl)c).ForwardWheelFriction.grip);
+		if (c is CarSettings) return " tc " + ((CarSettings)c).tc;
 		if (!(c is MonoBehaviour) || c.GetType().Assembly != typeof(TBEditor).Assembly) return "";
 		return string.Concat(c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)
 			.Select(f => " " + f.Name + "=" + Show(f.GetValue(c))));

@@ -44,4 +44,20 @@ public class MenuTests
 		Assert.True((bool)play.Get("UnityEngine.Host", "QuitRequested"));
 		Assert.True((float)play.Get("UnityEngine.Time", "time") < 1.1f);
 	}
+
+	// Job 28: while the SDK's parental gate is up the start button does nothing; while its web view covers
+	// the game the pause is expected, so a device that would switch AA on and quit goes on.
+	[Fact]
+	public void ParentalGateHoldsTheStartButtonAndWebViewPauseIsExpected()
+	{
+		Play play = Play.Run("seed 1\ndevice PC 4096 1024\nlevel Intro\nwait 1\ngate on\ntap startButton\nwait 2.5");
+		Assert.Equal("PlayButton", play.Get("TBMenu", "displayState", "Menu Camera").ToString());
+		play.Then("gate off\ntap startButton\nwait 2.5\nwebview open\nwait 0.5");
+		Assert.Equal("CharacterSelection", play.Get("TBMenu", "displayState", "Menu Camera").ToString());
+		Assert.True(play.Has("TBSystemSettings.FacadeOnOnWebViewWillAppear"));
+		Assert.True(play.Has("Expected Application Pause"));
+		Assert.False((bool)play.Get("UnityEngine.Host", "QuitRequested"));
+		play.Then("webview close");
+		Assert.True(play.Has("TBSystemSettings.FacadeOnOnWebViewDidDisappear"));
+	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for the maker's SDK: each call logs a line; no news view or parental gate is ever shown.
+// Stand-in for the maker's SDK: each call logs a line; nothing is shown. The host opens and closes its parental
+// gate and its web view, as the player's taps on the SDK's own buttons would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,10 +9,11 @@ namespace TelvelixGrowTool
 {
 	public static class Facade
 	{
-#pragma warning disable 67
 		public static event Action OnWebViewWillAppear;
 		public static event Action OnWebViewDidDisappear;
-#pragma warning restore 67
+
+		public static void OpenWebView() { if (OnWebViewWillAppear != null) OnWebViewWillAppear(); }
+		public static void CloseWebView() { if (OnWebViewDidDisappear != null) OnWebViewDidDisappear(); }
 
 		public static void OnApplicationStart() { Debug.Log("Facade.OnApplicationStart()"); }
 		public static void PlayIntroMovie(string name) { Debug.Log("Facade.PlayIntroMovie(" + name + ")"); }
@@ -41,5 +43,5 @@ namespace TelvelixGrowTool
 
 	public static class Promo { public const string PromoPrefsKey = "promo"; }
 	public static class Parents { public const string ParentsPrefsKey = "parents"; }
-	public static class ParentalLock { public static bool visible { get { return false; } } }
+	public static class ParentalLock { public static bool visible; }
 }

@@ -51,6 +51,7 @@ namespace UnityEngine
 		public static bool QuitRequested { get { return Application.quitRequested; } }
 		public static IList<string> Log { get { return Debug.lines; } }
 		public static IEnumerable<GameObject> SceneObjects { get { return Engine.SceneObjects(); } }
+		public static IDictionary<string, float> MaterialFloats(Material material) { return material.floats; }
 
 		public static void FingerDown(int id, Vector2 position) { Input.fingers.Add(new Input.Finger { id = id, position = position, framePosition = position }); }
 		public static void FingerMove(int id, Vector2 position) { Input.Finger f = Input.fingers.Find(x => x.id == id && !x.lifted); if (f != null) f.position = position; }

@@ -1,6 +1,7 @@
 // Stand-in for the engine's rendering, particles, GUI and textures: nothing is drawn; the screen reads black.
 using System;
 using System.Buffers.Binary;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -11,12 +12,13 @@ namespace UnityEngine
 	{
 		public Color color = Color.white;
 		public int renderQueue = 2000;
+		internal readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
 		public Material(Shader shader) {}
-		public Material(Material source) { name = source.name + " (Instance)"; color = source.color; renderQueue = source.renderQueue; }
+		public Material(Material source) { name = source.name + " (Instance)"; color = source.color; renderQueue = source.renderQueue; floats = new Dictionary<string, float>(source.floats); }
 
-		// Nothing is drawn, so no shader reads it.
-		public void SetFloat(string propertyName, float value) {}
+		// Kept as the engine keeps them; nothing is drawn, so no shader reads them.
+		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 	}
 
 	public sealed class Shader : Object

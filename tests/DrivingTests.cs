@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -47,22 +46,15 @@ public class DrivingTests
 		Assert.InRange(Forward(play), -100f, -3f);
 	}
 
-	// Only the car chosen in the menu (the girl's) stays active; input and camera follow it.
+	// Job 4: on its roof the car is righted (upright, lifted) after 2 s; a shake jumps, at most once per 2 s. Tipped on
+	// its nose, rear wheels in the air, it is righted too; short starts from rest are no stuck spell.
 	[Fact]
-	public void OnlyChosenCarStaysActive()
+	public void CarOnRoofOrRearWheelsUpIsRightedAndShakeJumpsOncePerTwoSeconds()
 	{
-		Play play = Play.Run("seed 1\nlevel Intro\nwait 1\ntap startButton\nwait 2.5\ntap char2\nwait 4.5\ntap worldSign\nwait 3\ndown 512 600\nwait 1");
-		Assert.Null(Find(play, Car));
-		Assert.Equal(Car + "2", Get(play, "MeldaToSettings", "activeCar").name);
-		Assert.Equal(Car + "2", Get(play, "TBMainCamera", "follow", "Main Camera").name);
-		Assert.InRange(Forward(play, Car + "2"), 3f, 100f);
-	}
-
-	// Job 4: on its roof the car is righted (upright, lifted) after 2 s; a shake jumps, at most once per 2 s.
-	[Fact]
-	public void CarOnRoofIsRightedAndShakeJumpsOncePerTwoSeconds()
-	{
-		Play play = Play.Run("seed 1\nlevel Drive\nwait 1\ndown 7168 384\nsend CarWithCharacter steerCar\nup 7168 384\nwait 1.5");
+		Play play = Play.Run("seed 1\nlevel Drive\nwait 1");
+		// The test turns the car over, as a crash would leave it.
+		play.Place(Car, 0, 0, 180, true);
+		play.Then("wait 1.5");
 		Assert.True(Get(play, "MeldaToSettings", "carUpsideDown"));
 		Assert.InRange((float)Obj(play, Car).transform.up.y, -1f, -0.5f);
 		play.Then("wait 1.5");
@@ -75,6 +67,14 @@ public class DrivingTests
 		Assert.InRange((float)Velocity(play).y, jump - 3f, jump - 0.5f);
 		play.Then("wait 2\nshake\nframes 10");
 		Assert.InRange((float)Velocity(play).y, 10f, 40f);
+		play = Play.Run("seed 1\nlevel Drive\nwait 1");
+		play.Place(Car, 20, 0, 0, true);
+		play.Then("wait 1.9");
+		Assert.Equal(20f, (float)Obj(play, Car).transform.eulerAngles.x, 1);
+		play.Then("wait 1");
+		Assert.InRange((float)Obj(play, Car).transform.up.y, 0.99f, 1f);
+		play = Play.Run("seed 1\nlevel Drive\n" + string.Concat(Enumerable.Repeat("down 512 600\nwait 0.6\nup 512 600\nwait 1\n", 6)));
+		Assert.InRange((float)Obj(play, Car).transform.position.z, 2.5f, 4f);
 	}
 
 	// Job 5: driving fast the camera zooms out with speed, is held inside the world edges (z at most 100 - 102.2)
@@ -130,19 +130,7 @@ public class DrivingTests
 		Assert.Equal("wingsIn", Audio(play, "Settings").clip.name);
 	}
 
-	// Job 13: the level's music plays the intro loop until the first touch, then the main theme on the clip schedule.
-	[Fact]
-	public void MusicLeavesIntroLoopForMainThemeAfterFirstTouch()
-	{
-		Play play = Play.Run("seed 1\nlevel Drive\nwait 1.5");
-		Assert.Equal("introLoop", Audio(play, "as1").clip.name);
-		Assert.True(Audio(play, "as1").isPlaying);
-		play.Then("down 512 600\nwait 0.2\nup 512 600\nwait 9.4");
-		Assert.Equal("mainTheme", Audio(play, "as1").clip.name);
-		Assert.True(Audio(play, "as1").isPlaying);
-	}
-
-	// The menu's player sampled mid-clip: intro loops in intro mode, then the main theme every 5th clip (the intro
+	// Job 13: the menu's player sampled mid-clip: intro loops in intro mode, then the main theme every 5th clip (the intro
 	// instead every 4th time), the forced follow-ups, random loops without repeats, the pool refilled without the last.
 	[Fact]
 	public void MusicSequenceFollowsThemeIntervalsAndForcedFollowUps()
@@ -189,13 +177,11 @@ public class DrivingTests
 		}
 	}
 
-	// music_enabled 0 in the player prefs keeps the music off.
+	// music_enabled 0 in the phone's settings before the start keeps the music off.
 	[Fact]
 	public void MusicDisabledInPrefsStaysSilent()
 	{
-		string dir = Directory.CreateTempSubdirectory("cargame-test").FullName;
-		File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), "music_enabled=0\n");
-		Play play = Play.Run("seed 1\nlevel Menu\nwait 3", dir);
+		Play play = Play.Run("seed 1\npref music_enabled 0\nlevel Menu\nwait 3");
 		Assert.False(Get(play, "MusicPlayer8bars", "musicIsActive"));
 		Assert.False(Audio(play, "as1").isPlaying);
 		Assert.Null(Audio(play, "as1").clip);

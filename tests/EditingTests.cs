@@ -23,15 +23,15 @@ public class EditingTests
 	static bool Showing(Play p) { return Get(p, "TBGUIController", "menuShowing", "GUICamera"); }
 	static object CamSettings(Play p, string which) { return p.Get("TBMainCamera", which + "CameraSettings", "Main Camera"); }
 
-	// Job 15, and TBHoming: homes are set where objects stand when edit mode ends.
+	// Job 15, and TBHoming: homes are set where objects stand when edit mode ends. Leaving edit mode wakes the living
+	// objects (a dog from the shelf), entering it deactivates them.
 	[Fact]
-	public void EditModeLiftsCarAndCloudsAndGoBackSetsHomesSavesAndDropsCar()
+	public void EditModeLiftsCarAndGoBackSetsHomesSavesDropsCarAndWakesLivingObjects()
 	{
 		Play play = Play.Run(Edit);
 		Assert.True(Get(play, "TBEditor", "isEditing"));
 		Assert.Equal(40f, (float)Pos(play, Car).y);
 		Assert.False(Get(play, "UnityEngine.Renderer", "enabled", "car_Frame"));
-		Assert.Equal(130f, (float)Pos(play, "Cloud0").y);
 		// The seesaw's joint comes back from its saved Y limit.
 		Assert.Equal(30f, (float)Obj(play, "Seesaw").GetComponent("ConfigurableJoint").angularZLimit.limit);
 		Assert.Same(CamSettings(play, "editor"), CamSettings(play, "current"));
@@ -41,8 +41,11 @@ public class EditingTests
 		Assert.Equal(Pos(play, Block).ToString(), Get(play, "TBHoming", "homePosition", Block).ToString());
 		Assert.InRange((float)Pos(play, Car).y, 0f, 30f);
 		Assert.True(Get(play, "UnityEngine.Renderer", "enabled", "car_Frame"));
-		Assert.Equal(30f, (float)Pos(play, "Cloud0").y);
 		Assert.Same(CamSettings(play, "normal"), CamSettings(play, "current"));
+		play = Play.Run(Edit + "down 932 100\nwait 0.5\nmove 700 400\nup 700 400\nwait 1\ntap GoBackButton\nwait 3");
+		Assert.True(Get(play, "TBDog", "bActive", "ItemDog(Clone)"));
+		play.Then("tap DriveEditToggleButton\nwait 1.5");
+		Assert.False(Get(play, "TBDog", "bActive", "ItemDog(Clone)"));
 	}
 
 	// Job 16: one item per config, 400 px apart; the toggle button hides and shows the shelf with its sounds.

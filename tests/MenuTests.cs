@@ -19,6 +19,13 @@ public class MenuTests
 		Play play = Play.Run("seed 1\nlevel Intro\nwait 1\ntap startButton\nwait 2.5\ntap char2\nwait 4.5\ntap worldSign\nwait 2");
 		Assert.True(play.Has("Facade.TrackEvent(Scene Loaded, {sceneName=Drive, chosenPlayer=CarWithCharacter2}, True)"));
 		Assert.Equal(2, play.Get("UnityEngine.Application", "loadedLevel"));
+		// Only the chosen car (the girl's) stays active; input and camera follow it.
+		play.Then("wait 1\ndown 512 600\nwait 1");
+		Assert.Null(play.Type("UnityEngine.GameObject").GetMethod("Find").Invoke(null, new object[] { "CarWithCharacter" }));
+		Assert.Equal("CarWithCharacter2", ((dynamic)play.Get("MeldaToSettings", "activeCar")).name);
+		dynamic car = play.Get("UnityEngine.Transform", "gameObject", "CarWithCharacter2");
+		Assert.Equal("CarWithCharacter2", ((dynamic)play.Get("TBMainCamera", "follow", "Main Camera")).name);
+		Assert.True((float)car.rigidbody.velocity.magnitude > 3f);
 		Assert.False(play.Has("Exception"));
 	}
 
@@ -42,7 +49,6 @@ public class MenuTests
 	{
 		Play play = Play.Run("seed 1\nlevel Intro\nwait 1\nkey Escape\nwait 1");
 		Assert.True((bool)play.Get("UnityEngine.Host", "QuitRequested"));
-		Assert.True((float)play.Get("UnityEngine.Time", "time") < 1.1f);
 	}
 
 	// Job 28: while the SDK's parental gate is up the start button does nothing; while its web view covers

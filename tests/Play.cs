@@ -24,10 +24,19 @@ public sealed class Play : AssemblyLoadContext
 	public string Output { get { return output.ToString(); } }
 	public bool Has(string text) { return Output.Contains(text); }
 
+	// One temp folder for the whole test run, removed when it ends.
+	static readonly string Root = MakeRoot();
+	static string MakeRoot()
+	{
+		string root = Directory.CreateTempSubdirectory("cargame-test").FullName;
+		AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(root, true);
+		return root;
+	}
+
 	// The data folder is new for each play unless one is handed on (to see what a run before left there).
 	public static Play Run(string script, string dataDir = null)
 	{
-		Play play = new Play { DataDir = dataDir ?? Directory.CreateTempSubdirectory("cargame-test").FullName };
+		Play play = new Play { DataDir = dataDir ?? Path.Combine(Root, Guid.NewGuid().ToString("N")) };
 		play.runner = Activator.CreateInstance(play.Type("Runner"), play.DataDir);
 		return play.Then(script);
 	}
@@ -48,6 +57,14 @@ public sealed class Play : AssemblyLoadContext
 	public Type Type(string name)
 	{
 		return Assemblies.Select(a => a.GetType(name)).First(t => t != null);
+	}
+
+	// Moves (or turns, by euler angles) an object of the level, as a test sets up its scene.
+	public void Place(string obj, float x, float y, float z, bool turn = false)
+	{
+		dynamic t = ((dynamic)Get("UnityEngine.Transform", "gameObject", obj)).transform;
+		if (turn) t.rotation = (dynamic)Type("UnityEngine.Quaternion").GetMethod("Euler", new[] { typeof(float), typeof(float), typeof(float) }).Invoke(null, new object[] { x, y, z });
+		else t.position = (dynamic)Activator.CreateInstance(Type("UnityEngine.Vector3"), x, y, z);
 	}
 
 	const BindingFlags Members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;

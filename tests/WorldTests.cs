@@ -20,13 +20,6 @@ public class WorldTests
 	// Runs frames until the condition holds, at most the given game time.
 	static void Until(Play p, Func<bool> done, float seconds) { for (float t = 0; !done(); t += 0.05f, p.Then("frames 3")) Assert.True(t < seconds); }
 	static void To(Play p, string obj, string state, float seconds) { Until(p, () => State(p, obj) == state, seconds); }
-	// Moves (or turns, by euler angles) an object of the level.
-	static void Place(Play p, string obj, float x, float y, float z, bool turn = false)
-	{
-		dynamic t = Obj(p, obj).transform;
-		if (turn) t.rotation = (dynamic)p.Type("UnityEngine.Quaternion").GetMethod("Euler", new[] { typeof(float), typeof(float), typeof(float) }).Invoke(null, new object[] { x, y, z });
-		else t.position = (dynamic)Activator.CreateInstance(p.Type("UnityEngine.Vector3"), x, y, z);
-	}
 
 	// Job 7: the goal (z 12) cheers; the start gate (z 24, entered at ~3.8 s) counts down, beeps (0.3 s) after delayTime1
 	// and delayTime2 (0.5 s each), then plays the gateGo one-shot after delayTime3.
@@ -56,14 +49,15 @@ public class WorldTests
 		Assert.True(Pos(p, Car).z < 11f);
 		Assert.False(Obj(p, "DriveThroughGoal").audio.isPlaying);
 		p = Play.Run("seed 1\nlevel Drive\nframes 1");
-		Place(p, "DriveThroughGoal", 0, 0, 60, true);
+		p.Place("DriveThroughGoal", 0, 0, 60, true);
 		p.Then("wait 1\ndown 512 700\nwait 2.4");
 		Assert.True(Pos(p, Car).z > 14f);
 		Assert.False(Obj(p, "DriveThroughGoal").audio.isPlaying);
 	}
 
 	// Job 8: the car's first collider in AnimationZone blends ZoneUp (once), its last out ZoneDown; on the skid pad grip 40
-	// and traction control off till the last wheel leaves. TBProximityTrigger logs its deprecation.
+	// and traction control off till the last wheel leaves; the dog in the car-only zone counts for nothing.
+	// TBProximityTrigger logs its deprecation.
 	[Fact]
 	public void ZoneAndSkidPadFollowTheCarsColliders()
 	{
@@ -84,6 +78,9 @@ public class WorldTests
 		Assert.True(down);
 		Assert.Equal("01210", zone);
 		Assert.Equal("0123420", pad);
+		p.Place("DogBody", 12, 0, 0);
+		p.Then("frames 3");
+		Assert.Equal(0, Get(p, "TBTriggerTrigger", "numColliders", "AnimationZone"));
 		Assert.Equal(1, Count(p, "trying to play animation"));
 		Assert.Contains("Error: TBProximityTrigger is deprecated", p.Output);
 	}
@@ -175,7 +172,8 @@ public class WorldTests
 	{
 		Play p = Play.Run(Drive + "down 870 600\nwait 3\nup 870 600");
 		To(p, "Dog", "Chasing", 2);
-		p.Then("down 7168 384\nsend CarWithCharacter steerCar\nup 7168 384");
+		// The test turns the car over, as a crash would leave it.
+		p.Place(Car, 0, 0, 180, true);
 		To(p, "Dog", "Ignoring", 2);
 		float d = Dist(Pos(p, "Dog"), Pos(p, Car));
 		p.Then("wait 1.5");
@@ -238,7 +236,7 @@ public class WorldTests
 	public void BirdTurnsBackFromEdgeAndHitScaresIt()
 	{
 		Play p = Play.Run(Drive + "down 512 700\nwait 2.7\nup 512 700\nwait 1");
-		Place(p, "Bird", 0, 5, 97);
+		p.Place("Bird", 0, 5, 97);
 		for (int i = 0; (float)Pos(p, "Bird").z > 95; i++)
 		{
 			Assert.True(i < 200 && State(p, "Bird") != "Landing");
@@ -294,7 +292,7 @@ public class WorldTests
 	public void RobotOutsideEdgeTurnsBack()
 	{
 		Play p = Play.Run(Hit + "wait 2");
-		Place(p, "Robot", 97, 0, -14);
+		p.Place("Robot", 97, 0, -14);
 		p.Then("frames 3");
 		Assert.Equal("AvoidingEdge", State(p, "Robot"));
 		Until(p, () => Obj(p, "Robot").transform.forward.x < -0.99f, 10);

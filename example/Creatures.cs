@@ -20,6 +20,13 @@ public static partial class Levels
 		return go;
 	}
 
+	// A looping source that plays from the start, as its scene's play on awake has it.
+	static void Running(AudioSource source)
+	{
+		source.loop = true;
+		source.Play();
+	}
+
 	// A body its script moves with a constant force; its homing belongs to the living object.
 	static Rigidbody Body(GameObject go, float mass, float drag, GameObject living)
 	{
@@ -35,9 +42,9 @@ public static partial class Levels
 	// The dog clips and its two sources: the voice (no clip) and the rolling sound.
 	static void DogParts(GameObject body)
 	{
-		Scene.Anim(body, Scene.Clip("dogidle", 2f), Scene.Clip("dogchase", 1f), Scene.Clip("dogattack1", 0.6f), Scene.Clip("dogattack2", 0.8f), Scene.Clip("dogattack3", 1f));
+		Scene.Anim(body, Scene.Loop("dogidle", 2f), Scene.Loop("dogchase", 1f), Scene.Clip("dogattack1", 0.6f), Scene.Clip("dogattack2", 0.8f), Scene.Clip("dogattack3", 1f));
 		Scene.Audio(body, null);
-		Scene.Audio(body, Scene.Sound("dogRoll", 1f)).loop = true;
+		Running(Scene.Audio(body, Scene.Sound("dogRoll", 1f)));
 	}
 
 	// A trigger zone (car only) whose behaviours the car switches on and off.
@@ -89,7 +96,7 @@ public static partial class Levels
 		b.DescentAdjust = 2; b.LLSLiftAdjust = 3; b.LLSDescentAdjust = 3; b.LandRadius = 1.5f; b.GroundLayer = 1 << 8;
 		b.tweetSounds = Sounds("tweet", 3); b.chasedSounds = Sounds("birdChased", 2); b.wingSounds = Sounds("wings", 2); b.scaredSound = Scene.Sound("birdScared", 0.6f);
 		GameObject birdModel = Scene.Obj("birdModel", bird.transform);
-		Scene.Anim(birdModel, Scene.Clip("birdIdle", 2f), Scene.Clip("birdflyAnimEvents", 0.5f, 0.2f, "WingsFlap"), Scene.Clip("birdliftoffAnimEvents", 1f, 0.3f, "WingsFlap"), Scene.Clip("birdlandAnimEvents", 0.5f));
+		Scene.Anim(birdModel, Scene.Loop("birdIdle", 2f), Scene.Loop("birdflyAnimEvents", 0.5f, 0.2f, "WingsFlap"), Scene.Clip("birdliftoffAnimEvents", 1f, 0.3f, "WingsFlap"), Scene.Clip("birdlandAnimEvents", 0.5f));
 		birdModel.AddComponent<TBBirdAnimEvents>();
 
 		// A tall barrel in the robot's way, for it to punch.
@@ -110,10 +117,10 @@ public static partial class Levels
 		r.workSounds = Sounds("robotWork", 2); r.attackSounds = Sounds("robotAttack", 2); r.punchSound = Scene.Sound("robotPunch", 0.5f);
 		r.startupSound1 = Scene.Sound("robotStart1", 1f); r.startupSound2 = Scene.Sound("robotStart2", 1f); r.shutdownSound1 = Scene.Sound("robotStop1", 1f); r.shutdownSound2 = Scene.Sound("robotStop2", 1f);
 		Scene.Audio(robot, null);
-		Scene.Audio(robot, r.punchSound).loop = true;
-		Scene.Audio(robot, Scene.Sound("robotEngine", 1f)).loop = true;
+		Running(Scene.Audio(robot, r.punchSound));
+		Running(Scene.Audio(robot, Scene.Sound("robotEngine", 1f)));
 		GameObject robotModel = Scene.Obj("robotModel", robot.transform);
-		Scene.Anim(robotModel, Scene.Clip("walking", 1f), Scene.Clip("punching", 0.6f), Scene.Clip("punchloop", 0.6f), Scene.Clip("smashground", 1.2f, 0.6f, "SmashGround"),
+		Scene.Anim(robotModel, Scene.Loop("walking", 1f), Scene.Clip("punching", 0.6f), Scene.Loop("punchloop", 0.6f), Scene.Clip("smashground", 1.2f, 0.6f, "SmashGround"),
 			Scene.Clip("turnon1", 1.5f), Scene.Clip("turnon2", 1.5f), Scene.Clip("turnoff1", 1f), Scene.Clip("turnoff2", 1f));
 		robotModel.AddComponent<TBRobotAnimEvents>();
 

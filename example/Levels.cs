@@ -101,7 +101,7 @@ public static partial class Levels
 			Scene.Box(holder, new Vector3(1.5f, 2, 1));
 			Scene.Audio(holder, Scene.Sound(c[1] + "Hello", 0.8f));
 			GameObject figure = Scene.Obj(c[1], holder.transform);
-			Scene.Anim(figure, Scene.Clip("Idle", 2f), Scene.Clip("Select", 1.5f), Scene.Clip("LookAround", 2.5f), Scene.Clip(c[3], 2f), Scene.Clip(c[4], 2f), Scene.Clip(c[5], 2f));
+			Scene.Anim(figure, Scene.Loop("Idle", 2f), Scene.Clip("Select", 1.5f), Scene.Clip("LookAround", 2.5f), Scene.Clip(c[3], 2f), Scene.Clip(c[4], 2f), Scene.Clip(c[5], 2f));
 		}
 		menu.char1Button = GameObject.Find("char1");
 		menu.char2Button = GameObject.Find("char2");
@@ -110,7 +110,7 @@ public static partial class Levels
 			GameObject sign = Scene.Obj(s[0], null, new Vector3(float.Parse(s[1], System.Globalization.CultureInfo.InvariantCulture), 3, 0));
 			Scene.Box(sign, new Vector3(1.5f, 1, 0.2f));
 			Scene.Audio(sign, Scene.Sound(s[0] + "Click", 0.3f));
-			Scene.Anim(sign, Scene.Clip("OffScreen", 0.1f), Scene.Clip("FallsDown", 1f), Scene.Clip("Idle", 2f), Scene.Clip("Select", 1f));
+			Scene.Anim(sign, Scene.Clip("OffScreen", 0.1f), Scene.Clip("FallsDown", 1f), Scene.Loop("Idle", 2f), Scene.Clip("Select", 1f));
 		}
 		menu.driveButton = GameObject.Find("worldSign");
 		menu.editorButton = GameObject.Find("editorSign");

@@ -38,6 +38,14 @@ public static class Scene
 		return clip;
 	}
 
+	// A clip that plays over and over until it is stopped.
+	public static AnimationClip Loop(string name, float length, params object[] events)
+	{
+		AnimationClip clip = Clip(name, length, events);
+		clip.wrapMode = WrapMode.Loop;
+		return clip;
+	}
+
 	public static Animation Anim(GameObject go, params AnimationClip[] clips)
 	{
 		Animation anim = go.AddComponent<Animation>();

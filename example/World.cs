@@ -89,11 +89,11 @@ public static partial class Levels
 		}
 		CarControl control = car.AddComponent<CarControl>();
 		control.WheelFL = wheels[0]; control.WheelFR = wheels[1]; control.WheelRL = wheels[2]; control.WheelRR = wheels[3];
-		car.AddComponent<TBCarExternalInputTouch>().carEngine = Scene.Anim(mesh.gameObject, Scene.Clip("carenginge", 1f));
+		car.AddComponent<TBCarExternalInputTouch>().carEngine = Scene.Anim(mesh.gameObject, Scene.Loop("carenginge", 1f));
 		car.AddComponent<CarSettings>();
 		car.AddComponent<CarSound>();
 		TBFlightControl flight = car.AddComponent<TBFlightControl>();
-		flight.car_wings = Scene.Anim(Scene.Obj("Wings", mesh), Scene.Clip("carwingsOut", 0.5f), Scene.Clip("carwingsFly", 1f), Scene.Clip("carwingsIn", 0.5f));
+		flight.car_wings = Scene.Anim(Scene.Obj("Wings", mesh), Scene.Clip("carwingsOut", 0.5f), Scene.Loop("carwingsFly", 1f), Scene.Clip("carwingsIn", 0.5f));
 		flight.wingsOut = Scene.Sound("wingsOut", 0.5f);
 		flight.wingsIn = Scene.Sound("wingsIn", 0.5f);
 		flight.windAudioSource = Scene.Audio(Scene.Obj("Wind", car.transform), Scene.Sound("wind", 2f));
@@ -101,6 +101,14 @@ public static partial class Levels
 		flight.windAudioSource.volume = 0;
 		Scene.Obj("Shadow", car.transform).AddComponent<FS_ShadowSimple>();
 		return car;
+	}
+
+	// A shelf clip: 0.8 s moving its object's local y from where the level places it (time 0: shelf shown) to y.
+	static AnimationClip ShelfClip(string name, float from, float to)
+	{
+		AnimationClip clip = Scene.Clip(name, 0.8f);
+		clip.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, from, 0.8f, to));
+		return clip;
 	}
 
 	// A GUI button (100 px at 768 px height) placed by TBGUIElement from its screen corner.
@@ -189,15 +197,17 @@ public static partial class Levels
 			ctl.BombParticle = blast.AddComponent<ParticleSystem>();
 			Scene.Audio(blast, Scene.Sound("bombBlast", 1.5f));
 
+			// The shelf clips end off screen below (y -5; the screen's bottom edge is at -3.84). The toggle stands
+			// at y -1.14 (270 px up); away normal, it goes down by the shelf's height (2) and stays on screen.
 			Animation toggle = Button("ShelfToggleButton", g, TBGUIElement.ScreenAlignment.BottomRight, 20, 220).animation;
-			foreach (string s in new[] { "ShelfToggleAwayMin", "ShelfToggleAwayFull", "ShelfToggleAwayNormal" }) toggle.AddClip(Scene.Clip(s, 0.8f), s);
+			foreach (AnimationClip c in new[] { ShelfClip("ShelfToggleAwayMin", -3.14f, -5), ShelfClip("ShelfToggleAwayFull", -1.14f, -5), ShelfClip("ShelfToggleAwayNormal", -1.14f, -3.14f) }) toggle.AddClip(c, c.name);
 			ctl.ShelfToggleButtonAnim = toggle;
 			GameObject back = Scene.Obj("ShelfBackground", g, new Vector3(0, -2.84f, 11), 9);
 			Scene.Mesh(back).transform.localScale = new Vector3(10.24f, 2, 1);
-			ctl.ShelfBackgroundAnim = Scene.Anim(back, Scene.Clip("ShelfBackground", 0.8f));
+			ctl.ShelfBackgroundAnim = Scene.Anim(back, ShelfClip("ShelfBackground", -2.84f, -5));
 			GameObject arrow = Scene.Obj("ShelfArrow", g, new Vector3(4.6f, -1.5f, 10), 9);
 			Scene.Mesh(arrow).transform.localScale = new Vector3(0.5f, 0.5f, 1);
-			ctl.ShelfArrowAnim = Scene.Anim(arrow, Scene.Clip("ShelfArrow", 0.8f));
+			ctl.ShelfArrowAnim = Scene.Anim(arrow, ShelfClip("ShelfArrow", -1.5f, -5));
 			arrow.AddComponent<TBAlignable>().alignment = TBAlignable.Alignment.Right;
 
 			// The shelf fills the bottom 200 px; its items start at x 132 px, 400 px apart.
@@ -206,7 +216,7 @@ public static partial class Levels
 			AudioSource scrollSound = Scene.Audio(shelf, Scene.Sound("shelfScroll", 1f));
 			scrollSound.loop = true;
 			scrollSound.Play();
-			ctl.ShelfItemsAnim = Scene.Anim(shelf, Scene.Clip("ShelfItems", 0.8f));
+			ctl.ShelfItemsAnim = Scene.Anim(shelf, ShelfClip("ShelfItems", -2.84f, -5));
 			TBGUIScrollable scroll = shelf.AddComponent<TBGUIScrollable>();
 			scroll.ScreenEdge = TBGUIElement.ScreenAlignment.BottomLeft;
 			scroll.elementPosition = new Vector3(0, 0, 10);

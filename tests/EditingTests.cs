@@ -64,6 +64,17 @@ public class EditingTests
 		Assert.Equal("shelfUp", Obj(play, "Editor").audio.clip.name);
 	}
 
+	// The hidden shelf lies off screen: a hold where the block icon was takes nothing; shown again, it takes one.
+	[Fact]
+	public void HiddenShelfHandsOutNothing()
+	{
+		const string Hold = "down 132 100\nwait 0.5\nup 132 100\nframes 2";
+		Play play = Play.Run(Edit + "tap ShelfToggleButton\nwait 1.2\n" + Hold);
+		Assert.Equal(4, Count(play, 0));
+		play.Then("tap ShelfToggleButton\nwait 1.2\n" + Hold);
+		Assert.Equal(3, Count(play, 0));
+	}
+
 	// Counts by the device level the intro's settings pick: High 100%, Medium 75%, else 33%, rounded up.
 	[Theory]
 	[InlineData("PC 600 101", 4, 2)]

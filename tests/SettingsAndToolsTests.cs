@@ -95,8 +95,8 @@ public class SettingsAndToolsTests
 	{
 		Play play = Play.Run("screen 2048 1536 264\nlevel Editor\nframes 1\ndump\nscreen 1366 768 132\nlevel Editor\nframes 1\ndump");
 		foreach (string s in new[] { "GoHomeButton at (-4.42, -996.86, 12) screen (140, 1396.02", "RestoreButton at (4.42, -998.06, 12) screen (1908, 1156.01",
-			"ShelfArrow at (4.6, -1001.5, 10)", "GoHomeButton at (-6.13, -996.86, 12) screen (70, 698.01", "RestoreButton at (6.13, -998.06, 12) screen (1296, 578.01",
-			"ShelfArrow at (6.22, -1001.5, 10)" })
+			"ShelfArrow at (4.6, -1005, 10)", "GoHomeButton at (-6.13, -996.86, 12) screen (70, 698.01", "RestoreButton at (6.13, -998.06, 12) screen (1296, 578.01",
+			"ShelfArrow at (6.22, -1005, 10)" })
 			Assert.Contains("GUICamera/" + s, play.Output);
 	}
 

@@ -1,4 +1,5 @@
-// Stand-in for the engine's legacy Animation: named clips play once through their length and send their events; nothing moves.
+// Stand-in for the engine's legacy Animation: named clips play once through their length, or over and over (wrapMode Loop),
+// send their events and move their object by their local position curves.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -10,12 +11,42 @@ namespace UnityEngine
 		public string functionName;
 	}
 
-	// The host makes clips: new AnimationClip { name = "x", length = 1f }, then AddEvent.
+	// Default plays a clip once.
+	public enum WrapMode { Default, Loop }
+
+	// A straight line from one key to the other, level before the first and after the last.
+	public sealed class AnimationCurve
+	{
+		float timeStart, valueStart, timeEnd, valueEnd;
+		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+		{
+			return new AnimationCurve { timeStart = timeStart, valueStart = valueStart, timeEnd = timeEnd, valueEnd = valueEnd };
+		}
+		public float Evaluate(float time) { return Mathf.Lerp(valueStart, valueEnd, (time - timeStart) / (timeEnd - timeStart)); }
+	}
+
+	// The host makes clips: new AnimationClip { name = "x", length = 1f }, then AddEvent and SetCurve.
 	public sealed class AnimationClip : Object
 	{
+		static readonly string[] axes = { "localPosition.x", "localPosition.y", "localPosition.z" };
 		public float length { get; set; }
+		public WrapMode wrapMode { get; set; }
 		internal List<AnimationEvent> events = new List<AnimationEvent>();
+		AnimationCurve[] localPosition = new AnimationCurve[3];
 		public void AddEvent(AnimationEvent evt) { events.Add(evt); }
+		// Only the animated object's own local position can be curved.
+		public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
+		{
+			int axis = System.Array.IndexOf(axes, propertyName);
+			if (relativePath != "" || type != typeof(Transform) || axis < 0) throw new System.NotSupportedException("SetCurve " + relativePath + " " + type + " " + propertyName);
+			localPosition[axis] = curve;
+		}
+		// The curved axes at the time, the others as they are.
+		internal Vector3 Sample(float time, Vector3 position)
+		{
+			AnimationCurve[] c = localPosition;
+			return new Vector3(c[0] == null ? position.x : c[0].Evaluate(time), c[1] == null ? position.y : c[1].Evaluate(time), c[2] == null ? position.z : c[2].Evaluate(time));
+		}
 	}
 
 	public sealed class AnimationState
@@ -88,11 +119,21 @@ namespace UnityEngine
 		}
 		public void Rewind() { foreach (AnimationState s in states) s.time = 0; }
 		public void Rewind(string name) { AnimationState a = this[name]; if (a != null) a.time = 0; }
-		public void Sample() {}
+		public void Sample() { foreach (AnimationState s in states) if (s.enabled) Apply(s); }
 		public bool IsPlaying(string name) { AnimationState a = this[name]; return a != null && a.enabled; }
 
-		// Each playing state advances by deltaTime x speed, sends the events it passes to this object
-		// and stops (rewound) at its end, or at its start when playing backwards.
+		void Apply(AnimationState s) { transform.localPosition = s.clip.Sample(s.time, transform.localPosition); }
+		// Sends the clip's events from one time to another (or on to the end of the pass).
+		void SendEvents(AnimationClip clip, float from, float to, bool back, bool toEnd)
+		{
+			foreach (AnimationEvent e in clip.events.ToArray())
+				if (back ? e.time <= from && (e.time > to || toEnd) : from <= e.time && (e.time < to || toEnd))
+					gameObject.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+		}
+
+		// Each playing state advances by deltaTime x speed, sends the events it passes to this object and
+		// moves it to the clip's pose at the new time. At its end (its start when playing backwards) a
+		// looping state goes on from the other end; any other stops there, rewound.
 		internal override void EngineFrame()
 		{
 			foreach (AnimationState s in states.ToArray())
@@ -101,10 +142,16 @@ namespace UnityEngine
 				float from = s.time;
 				s.time += Time.deltaTime * s.speed;
 				bool back = s.speed < 0, done = back ? s.time <= 0 : s.speed > 0 && s.time >= s.length;
-				foreach (AnimationEvent e in s.clip.events.ToArray())
-					if (back ? e.time <= from && (e.time > s.time || done) : from <= e.time && (e.time < s.time || done))
-						gameObject.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
-				if (done) { s.enabled = false; s.time = 0; }
+				bool loop = s.clip.wrapMode == WrapMode.Loop;
+				SendEvents(s.clip, from, s.time, back, done);
+				if (done && loop)
+				{
+					s.time -= (float)System.Math.Floor(s.time / s.length) * s.length;
+					SendEvents(s.clip, back ? s.length : 0, s.time, back, false);
+				}
+				else if (done) s.time = back ? 0 : s.length;
+				Apply(s);
+				if (done && !loop) { s.enabled = false; s.time = 0; }
 			}
 			if (queued.Count > 0 && !states.Exists(s => s.enabled)) { string next = queued[0]; queued.RemoveAt(0); Play(next); }
 		}

@@ -48,7 +48,8 @@ public class EditingTests
 		Assert.False(Get(play, "TBDog", "bActive", "ItemDog(Clone)"));
 	}
 
-	// Job 16: one item per config, 400 px apart; the toggle button hides and shows the shelf with its sounds.
+	// Job 16: one item per config, 400 px apart; the toggle button hides and shows the shelf with its sounds. The
+	// hidden shelf lies off screen: a hold where the block icon was takes nothing; shown again, it takes one.
 	[Fact]
 	public void ShelfHoldsOneItemPerConfigAndToggleHidesAndShowsIt()
 	{
@@ -59,22 +60,15 @@ public class EditingTests
 			Assert.Equal(names[i], (string)Item(play, i).myConfig.prefabName[0]);
 			Assert.Contains("ItemsBase/tmpShelfItem(Clone) at (" + x[i] + ", -1002.84, 12) screen (" + (132 + i * 400) + ", 100,", play.Output);
 		}
-		play.Then("tap ShelfToggleButton\nwait 1.2");
+		const string Hold = "down 132 100\nwait 0.5\nup 132 100\nframes 2";
+		play.Then("tap ShelfToggleButton\nwait 1.2\n" + Hold);
 		Assert.False(Showing(play));
+		Assert.Equal(4, Count(play, 0));
 		Assert.Equal("shelfDown", Obj(play, "Editor").audio.clip.name);
 		play.Then("tap ShelfToggleButton\nwait 1.2");
 		Assert.True(Showing(play));
 		Assert.Equal("shelfUp", Obj(play, "Editor").audio.clip.name);
-	}
-
-	// The hidden shelf lies off screen: a hold where the block icon was takes nothing; shown again, it takes one.
-	[Fact]
-	public void HiddenShelfHandsOutNothing()
-	{
-		const string Hold = "down 132 100\nwait 0.5\nup 132 100\nframes 2";
-		Play play = Play.Run(Edit + "tap ShelfToggleButton\nwait 1.2\n" + Hold);
-		Assert.Equal(4, Count(play, 0));
-		play.Then("tap ShelfToggleButton\nwait 1.2\n" + Hold);
+		play.Then(Hold);
 		Assert.Equal(3, Count(play, 0));
 	}
 

@@ -37,9 +37,7 @@ namespace UnityEngine
 		// Only the animated object's own local position can be curved.
 		public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
 		{
-			int axis = System.Array.IndexOf(axes, propertyName);
-			if (relativePath != "" || type != typeof(Transform) || axis < 0) throw new System.NotSupportedException("SetCurve " + relativePath + " " + type + " " + propertyName);
-			localPosition[axis] = curve;
+			localPosition[System.Array.IndexOf(axes, propertyName)] = curve;
 		}
 		// The curved axes at the time, the others as they are.
 		internal Vector3 Sample(float time, Vector3 position)

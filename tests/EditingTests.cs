@@ -137,6 +137,9 @@ public class EditingTests
 		Assert.Equal(0.5f, Get(play, "TBMainCamera", "pinchLevel", "Main Camera"));
 		play.Then("touch2 100 400 900 400\ntouch2 300 400 700 400\ntouch2 490 400 510 400\nlift2\nframes 5");
 		Assert.Equal(1f, Get(play, "TBMainCamera", "pinchLevel", "Main Camera"));
+		// A hold 13 units off Crate1 (the drag sphere reaches 15 × pinch level 0.7) grabs nothing.
+		play = Play.Run(Edit + "down 900 690\nwait 0.5\nmove 500 400\nframes 5");
+		Assert.Equal("(30.0, 0.0, 30.0)", Pos(play, "Crate1").ToString());
 	}
 
 	// Job 19: a tap in delete mode destroys an object, its shelf item gets one back; a second bomb tap stops the
@@ -164,17 +167,17 @@ public class EditingTests
 		Assert.DoesNotContain("Exception", play.Output);
 	}
 
-	// Job 20: the fallen ball eases back home (y 8) over 0.65 s; the flight stops; the clean-up sound plays.
+	// Job 20: homing runs 0.65 s; the fallen ball, out of view and within 10 of home, is put home (y 8) at once;
+	// the flight stops; the clean-up sound plays.
 	[Fact]
-	public void RestoreEasesHomingObjectsHome()
+	public void RestoreBringsHomingObjectsHome()
 	{
 		Play play = Play.Run("seed 1\nlevel Drive\nwait 2\nsend CarWithCharacter activateWings\nshake\nframes 20\ntap RestoreButton\nwait 0.3");
-		Assert.InRange((float)Pos(play, "Ball").y, 1f, 7f);
+		Assert.Equal(8f, (float)Pos(play, "Ball").y);
 		Assert.False(Get(play, "TBFlightControl", "wingsAreOut", Car));
 		Assert.Equal("cleanUp", Obj(play, "Editor").audio.clip.name);
 		play.Then("wait 0.3");
 		Assert.True(Get(play, "TBHoming", "IsAnimating"));
-		Assert.InRange((float)Pos(play, "Ball").y, 7.9f, 8f);
 		play.Then("wait 0.05");
 		Assert.False(Get(play, "TBHoming", "IsAnimating"));
 	}

@@ -76,6 +76,16 @@ public class SettingsAndToolsTests
 		Assert.True((bool)play.Get("UnityEngine.Host", "QuitRequested"));
 	}
 
+	// A failed AA test (slow frames in a playable level) outlasts the quit: the next start's pause in the menu
+	// doesn't turn AA on for the Medium device.
+	[Fact]
+	public void QuitKeepsTheFailedAATest()
+	{
+		Play first = Play.Run("device PC 400 100\n" + IntroThenEditor + "wait 1.5\nkey C\nframes 40\nkey C\ntap GoHomeButton\nwait 3\nkey Escape\nframes 1");
+		Assert.True((bool)first.Get("UnityEngine.Host", "QuitRequested"));
+		Assert.False(Play.Run("level Intro\nframes 2\nlevel Menu\nframes 2\npause", first.DataDir).Has("Turning on AA."));
+	}
+
 	[Fact]
 	public void ButtonActsOnlyWhenReleasedInside()
 	{

@@ -49,5 +49,21 @@ namespace UnityEngine
 		}
 		public Ray ViewportPointToRay(Vector3 position) { return ScreenPointToRay(new Vector3(position.x * pixelWidth, position.y * pixelHeight, 0)); }
 		public void Render() {}
+
+		// Whether a box may show: not all its corners lie beyond one side of the view (near, far, left, right,
+		// bottom, top), as the engine culls.
+		internal bool Sees(Bounds box)
+		{
+			Quaternion q = Quaternion.Inverse(transform.rotation);
+			Vector3[] l = new Vector3[8];
+			for (int i = 0; i < 8; i++)
+			{
+				Vector3 e = new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1);
+				l[i] = q * (box.center + Vector3.Scale(box.extents, e) - transform.position);
+			}
+			return !l.All(p => p.z < nearClipPlane) && !l.All(p => p.z > far)
+				&& !l.All(p => p.x > HalfHeight(p.z) * aspect) && !l.All(p => p.x < -HalfHeight(p.z) * aspect)
+				&& !l.All(p => p.y > HalfHeight(p.z)) && !l.All(p => p.y < -HalfHeight(p.z));
+		}
 	}
 }

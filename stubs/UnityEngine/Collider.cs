@@ -87,7 +87,27 @@ namespace UnityEngine
 				near = Math.Max(near, Math.Min(t1, t2));
 				far = Math.Min(far, Math.Max(t1, t2));
 			}
-			return near <= far && near > 0 ? near : -1;
+			if (near > far || far <= 0) return -1;
+			// The path's distance to the box is convex: narrow in on its least value until a point touches
+			// (within rounding), then halve back to the first such point.
+			Func<float, float> gap = t => Gap(origin + dir * t) - r - 1e-4f;
+			float start = Math.Max(near, 0), low = start, high = far, touch = -1;
+			if (gap(start) <= 0) return start > 0 ? start : -1;
+			for (int i = 0; i < 60 && touch < 0; i++)
+			{
+				float a = low + (high - low) * 0.382f, b = low + (high - low) * 0.618f, ga = gap(a), gb = gap(b);
+				if (ga <= 0) touch = a;
+				else if (gb <= 0) touch = b;
+				else if (ga < gb) high = b;
+				else low = a;
+			}
+			if (touch < 0) return -1;
+			for (int i = 0; i < 30; i++)
+			{
+				float m = (start + touch) / 2;
+				if (gap(m) <= 0) touch = m; else start = m;
+			}
+			return touch;
 		}
 
 		// Distance from a point to the shape's surface (negative inside a sphere, 0 inside a box).

@@ -3,6 +3,7 @@ using System;
 using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine
@@ -32,7 +33,15 @@ namespace UnityEngine
 		public Material sharedMaterial;
 		bool ownMaterial;
 
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+		// Seen by an enabled camera whose culling mask holds its layer.
+		public bool isVisible
+		{
+			get
+			{
+				return enabled && gameObject.activeInHierarchy
+					&& Engine.Active<Camera>().Any(c => c.enabled && (c.cullingMask & (1 << gameObject.layer)) != 0 && c.Sees(bounds));
+			}
+		}
 		// A unit box around the object, scaled by its world scale.
 		public Bounds bounds
 		{

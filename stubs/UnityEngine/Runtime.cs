@@ -119,7 +119,8 @@ namespace UnityEngine
 			LoadLevel(name);
 			return Engine.pendingAsync = new AsyncOperation();
 		}
-		public static void Quit() { quitRequested = true; }
+		// The engine saves the player prefs when it quits.
+		public static void Quit() { PlayerPrefs.Save(); quitRequested = true; }
 	}
 
 	// Kept as key=value lines in a file in persistentDataPath.

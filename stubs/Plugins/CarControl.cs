@@ -12,12 +12,10 @@ public class CarControl : MonoBehaviour
 	public float steerInput, motorInput, brakeInput;
 	public int gearInput = 1;
 	public float steerMax = 30f;
-	public float topSpeed = 20f;
 	public CarWheel WheelFL, WheelFR, WheelRL, WheelRR;
 	public CarFriction ForwardWheelFriction = new CarFriction();
 
-	const float acceleration = 10f, braking = 20f, wheelBase = 2.5f;
-	Skidmarks skidmarks;
+	const float topSpeed = 20f, acceleration = 10f, braking = 20f, wheelBase = 2.5f;
 
 	void FixedUpdate()
 	{
@@ -33,13 +31,6 @@ public class CarControl : MonoBehaviour
 		rb.velocity = v + f * (s - speed) - r * (side * Mathf.Clamp01(ForwardWheelFriction.grip * dt * 0.25f));
 		Vector3 w = rb.angularVelocity;
 		rb.angularVelocity = w - up * Vector3.Dot(w, up) + up * (steerInput * steerMax * Mathf.Deg2Rad * s / wheelBase);
-		if (Mathf.Abs(side) > 2f && rear)
-		{
-			if (skidmarks == null) skidmarks = FindObjectOfType(typeof(Skidmarks)) as Skidmarks;
-			if (skidmarks != null)
-				foreach (CarWheel wheel in new CarWheel[] { WheelRL, WheelRR })
-					if (wheel.isGrounded()) skidmarks.AddSkidMark(wheel.transform.position);
-		}
 	}
 }
 

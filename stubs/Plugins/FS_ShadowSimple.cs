@@ -1,9 +1,7 @@
-// Stand-in for the blob shadow plug-in: a shadow that is static until made dynamic (nothing is drawn).
+// Stand-in for the blob shadow plug-in: nothing is drawn, so making the shadow dynamic changes nothing.
 using UnityEngine;
 
 public class FS_ShadowSimple : MonoBehaviour
 {
-	public bool isStatic = true;
-
-	public void BecomeDynamic() { isStatic = false; }
+	public void BecomeDynamic() {}
 }

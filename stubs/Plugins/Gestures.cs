@@ -12,7 +12,6 @@ public class PinchGesture
 
 public class TwistGesture
 {
-	public ContinuousGesturePhase Phase { get; internal set; }
 	// Change of the angle between the fingers since the last frame, in degrees.
 	public float DeltaRotation { get; internal set; }
 }
@@ -59,6 +58,6 @@ public class TwistRecognizer : TwoFingerRecognizer
 	internal override float Change(float from, float to) { return Mathf.DeltaAngle(from, to); }
 	internal override void Send(ContinuousGesturePhase phase, float delta)
 	{
-		gameObject.SendMessage("OnTwist", new TwistGesture { Phase = phase, DeltaRotation = delta }, SendMessageOptions.DontRequireReceiver);
+		gameObject.SendMessage("OnTwist", new TwistGesture { DeltaRotation = delta }, SendMessageOptions.DontRequireReceiver);
 	}
 }

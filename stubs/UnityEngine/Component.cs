@@ -1,5 +1,4 @@
 // Stand-in for the engine's Component and Behaviour: the object a script sits on, its shortcuts and enabled flag.
-using System;
 
 namespace UnityEngine
 {
@@ -13,15 +12,9 @@ namespace UnityEngine
 		public bool CompareTag(string t) { return go.tag == t; }
 
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
-		public Component GetComponent(string type) { return go.GetComponent(type); }
-		public Component[] GetComponents(Type type) { return go.GetComponents(type); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-		public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return go.GetComponentsInChildren(type, includeInactive); }
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
 
 		public Rigidbody rigidbody { get { return go.rigidbody; } }
 		public Collider collider { get { return go.collider; } }
@@ -31,7 +24,6 @@ namespace UnityEngine
 		public Camera camera { get { return go.camera; } }
 		public ConstantForce constantForce { get { return go.constantForce; } }
 		public GUITexture guiTexture { get { return go.guiTexture; } }
-		public ParticleSystem particleSystem { get { return go.particleSystem; } }
 
 		// Called by the player loop once a frame while the object is active (animation, audio, agents advance here).
 		internal virtual void EngineFrame() {}

@@ -249,7 +249,6 @@ namespace UnityEngine
 			pendingDestroys.RemoveAll(p => p.Key.destroyed);
 			MonoBehaviour[] survivors = Active<MonoBehaviour>().ToArray();
 			Application.loadedLevel = index;
-			Application.loadedLevelName = levels[index].Key;
 			int before = scene.Count;
 			building = true;
 			try { levels[index].Value(); }

@@ -13,7 +13,6 @@ namespace UnityEngine
 			Engine.Reset();
 			Time.time = 0; Time.frameCount = 0; Time.deltaTime = 0; Time.fixedDeltaTime = 0.02f; Time.captureFramerate = 0;
 			Input.fingers.Clear(); Input.keysDown.Clear(); Input.acceleration = Vector3.zero;
-			Debug.lines.Clear();
 			QualitySettings.levels.Clear(); QualitySettings.antiAliasing = 0;
 			Application.quitRequested = false; Application.loadedLevel = -1; Application.targetFrameRate = 0;
 			Application.persistentDataPath = dataPath;
@@ -49,7 +48,6 @@ namespace UnityEngine
 		public static void Frames(int count) { for (int i = 0; i < count && !Application.quitRequested; i++) Engine.Step(); }
 		public static void Wait(float seconds) { float end = Time.time + seconds - 0.0001f; while (Time.time < end && !Application.quitRequested) Engine.Step(); }
 		public static bool QuitRequested { get { return Application.quitRequested; } }
-		public static IList<string> Log { get { return Debug.lines; } }
 		public static IEnumerable<GameObject> SceneObjects { get { return Engine.SceneObjects(); } }
 
 		public static void FingerDown(int id, Vector2 position) { Input.fingers.Add(new Input.Finger { id = id, position = position, framePosition = position }); }

@@ -83,7 +83,6 @@ namespace UnityEngine
 			coroutines.Clear();
 		}
 
-		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0f); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			invokes.Add(new Engine.Invocation { methodName = methodName, time = Time.time + time, repeatRate = repeatRate });

@@ -50,7 +50,6 @@ namespace UnityEngine
 		public Vector2 position, deltaPosition;
 		public float deltaTime;
 		public TouchPhase phase;
-		public int tapCount;
 	}
 
 	// Fingers come from the host; finger 0 also acts as mouse button 0, as on a touch device.
@@ -70,7 +69,7 @@ namespace UnityEngine
 			mouseDown = mouseUp = false;
 			foreach (Finger f in fingers)
 			{
-				Touch t = new Touch { fingerId = f.id, position = f.position, deltaPosition = f.position - f.framePosition, deltaTime = Time.deltaTime, tapCount = 1 };
+				Touch t = new Touch { fingerId = f.id, position = f.position, deltaPosition = f.position - f.framePosition, deltaTime = Time.deltaTime };
 				t.phase = f.isNew ? TouchPhase.Began : f.lifted ? TouchPhase.Ended : t.deltaPosition != Vector2.zero ? TouchPhase.Moved : TouchPhase.Stationary;
 				f.touch = t;
 				touches.Add(t);
@@ -98,16 +97,12 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 	}
 
-	public enum RuntimePlatform { OSXEditor, WindowsEditor, LinuxPlayer }
-
 	public class AsyncOperation : YieldInstruction { public bool isDone { get; internal set; } }
 
 	public static class Application
 	{
 		public static int loadedLevel { get; internal set; }
-		public static string loadedLevelName { get; internal set; }
 		public static string persistentDataPath { get; internal set; }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static int targetFrameRate;
 		internal static bool quitRequested;
 
@@ -154,11 +149,9 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		internal static List<string> lines = new List<string>();
 		static void Write(string prefix, object message)
 		{
 			string line = "[" + Time.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "] " + prefix + message;
-			lines.Add(line);
 			Console.WriteLine(line);
 		}
 		public static void Log(object message) { Write("", message); }

@@ -176,7 +176,7 @@ public class EditingTests
 	}
 
 	// Job 20: homing runs 0.65 s; the fallen ball, out of view and within 10 of home, is put home (y 8) at once;
-	// the flight stops; the clean-up sound plays.
+	// the flight stops; the clean-up sound plays. In view (the test puts it before the car) it eases home.
 	[Fact]
 	public void RestoreBringsHomingObjectsHome()
 	{
@@ -188,6 +188,12 @@ public class EditingTests
 		Assert.True(Get(play, "TBHoming", "IsAnimating"));
 		play.Then("wait 0.05");
 		Assert.False(Get(play, "TBHoming", "IsAnimating"));
+		play = Play.Run("seed 1\nlevel Drive\nwait 1");
+		play.Place("Ball", 0, 0, 8);
+		play.Then("wait 0.5\ntap RestoreButton\nwait 0.3");
+		Assert.InRange((float)Pos(play, "Ball").x, 1f, 34f);
+		play.Then("wait 0.4");
+		Assert.Equal("(35.0, 8.0, -30.0)", Pos(play, "Ball").ToString());
 	}
 
 	// Job 21: leaving edit mode saves prefab name, home, car pose at entry; the next start rebuilds the block

@@ -111,14 +111,15 @@ public class MusicPlayer8bars : MonoBehaviour
 				
 				currentAs = as1;
 
-				// The first clip is due 2 s of DSP time from now. Update fires one second early,
-				// so it starts about 1 s after enabling.
+				// The first clip is due 2 s of DSP time from now. Update schedules it one second
+				// early, and it starts 2 s after enabling.
 				nextEventTime = AudioSettings.dspTime + 2.0;
 			} 
 			else 
 			{
-				// Only reached after an enable has happened, so currentAs is already assigned.
-				currentAs.Stop();
+				as1.Stop();
+				as2.Stop();
+				asExtra.Stop();
 				StopCoroutine("fadeOutExtra");
 				StopCoroutine("fadeInExtra");
 			}
@@ -134,10 +135,12 @@ public class MusicPlayer8bars : MonoBehaviour
         // whole clip lengths, not by when this frame ran: a 4 s clip due at 10 makes the next one
         // due at 14.
         if (((float)AudioSettings.dspTime + 1.0) > nextEventTime) {
-            // Time for the next loop
-		    currentAs.clip = getAvailableLoop();
+            // Time for the next loop: scheduled on the other source, so the playing one finishes
+		    AudioClip nextClip = getAvailableLoop();
+		    currentAs = (currentAs == as1) ? as2 : as1;
+		    currentAs.clip = nextClip;
 		
-		    currentAs.Play();
+		    currentAs.PlayScheduled(nextEventTime);
 		    nextEventTime += currentAs.clip.length;
 		}
 	}

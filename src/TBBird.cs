@@ -267,6 +267,8 @@ public class TBBird : TBLivingObject
 		StopCoroutine("BirdLand");
 		StopCoroutine("ChaseSound");
 		StopCoroutine("Tweet");
+		bChasedSound = false;
+		bTweeting = false;
 		
 		bActive = false;
 		if( RBBird != null )

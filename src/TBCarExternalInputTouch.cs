@@ -300,8 +300,8 @@ public class TBCarExternalInputTouch : CarExternalInput
 		// check if player is upside down
 		
 		if (MyTransform.position.y < 13 &&
-			(MyTransform.localEulerAngles.z > 80 && MyTransform.localEulerAngles.z < 280) ||
-			(MyTransform.localEulerAngles.x > 80 && MyTransform.localEulerAngles.x < 280))
+			((MyTransform.localEulerAngles.z > 80 && MyTransform.localEulerAngles.z < 280) ||
+			(MyTransform.localEulerAngles.x > 80 && MyTransform.localEulerAngles.x < 280)))
 		{
 			resetTimer += Time.deltaTime;
 			MeldaToSettings.SetUpsideDown(true);

@@ -41,7 +41,7 @@ public class TBCloudLift : MonoBehaviour
 		{
             float elapsed = (Time.time - startTime);
             float t = elapsed / transitionTime;       
-            transform.position = Vector3.Slerp(basePosition,raisedPosition,t);
+            transform.position = Vector3.Lerp(basePosition,raisedPosition,t);
 			yield return null;
         }
         
@@ -59,7 +59,7 @@ public class TBCloudLift : MonoBehaviour
 	
             float elapsed = (Time.time - startTime);
             float t = elapsed / transitionTime;   
-            transform.position = Vector3.Slerp(raisedPosition,basePosition,t);
+            transform.position = Vector3.Lerp(raisedPosition,basePosition,t);
             yield return null;
         }
                         

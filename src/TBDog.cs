@@ -224,6 +224,7 @@ public class TBDog : TBLivingObject
 		StopCoroutine("NoticeTarget");
 		StopCoroutine("AttackBark");
 		StopCoroutine("ChaseBark");
+		bChaseBarking = false;
 
 		// sit the dog on down
 		if(AnimDog != null)

@@ -37,6 +37,7 @@ public class TBDraggableMenuItem : TBDraggable
 		
 		RigidbodyConstraints constraints = child.rigidbody.constraints;
 		constraints = constraints | RigidbodyConstraints.FreezePositionY; // 4 == RigidbodyConstraints.FreezePositionY
+		child.rigidbody.constraints = constraints;
 		
 		controller.adjustMenuAfterObjectDrag(child); // for the TBToolbar to put objects on the dock if the toggle is on.
 		
@@ -48,6 +49,7 @@ public class TBDraggableMenuItem : TBDraggable
 		Debug.Log("TBDraggableMenuItem DragBegin " + gameObject);
 
 		// check for an initial 'hit' so panning on the menu doesn't trigger a drag.
+		guiCamera = controller.gameObject.GetComponent<Camera>();
 		Ray screenRay = guiCamera.ScreenPointToRay(newTouch.position);
 		var layerMask = 512;
 		RaycastHit hit;

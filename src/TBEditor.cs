@@ -485,7 +485,7 @@ public class TBEditor : MonoBehaviour
 		Skidmarks s = FindObjectOfType(typeof(Skidmarks)) as Skidmarks;
 		while(elapsedTime < duration)
 		{
-			s.FadeAllMarks(1f - elapsedTime - duration);
+			s.FadeAllMarks(1f - elapsedTime / duration);
 			
 			yield return null;
 			

@@ -390,7 +390,7 @@ public class TBGUIController : MonoBehaviour
 			
 			// Then check to see if it's stabilized
 			if (this.framesAmount == 5) {
-				if (Time.time > 3f || ((Time.deltaTime < 0.1f) &&
+				if (Time.timeSinceLevelLoad > 3f || ((Time.deltaTime < 0.1f) &&
                  (TBUtilities.ApproxEqual(this.prevAvgFramerate, avgFramerate, 0.01f))))
 					displayState = DisplayState.Entering;
 
@@ -601,8 +601,8 @@ public class TBGUIController : MonoBehaviour
 					TrySetDraggingObject(ref curTouch);
 					if(currentTBD == temporarily) {
 						currentTBD.DestroyClean(true);
-						currentTBD = null;
 					}
+					currentTBD = null;
 					// Delete the object!!
 				}
 			}

@@ -77,20 +77,21 @@ public class TBGUIScrollable : TBGUIElement {
 					pos.x = Mathf.Clamp(startPosXSelf - (startPosXFinger - curXPos) , ScrollLimits.y, ScrollLimits.x);
 					ScrollableItemsBase.position = pos;
 				}
-			}
 			
-			// Runs for every touch event while scrolling, not only the tracked touch. It keeps the
-			// last up to 5 moves in a ring buffer for the release velocity.
-			movesAmount = Mathf.Min(5, movesAmount + 1);
-			moves[movesIndex] = (curXPos - prevXPos);
-			movesIndex += 1;
-			if (movesIndex > 4) movesIndex = 0;
-			prevXPos = curXPos;
-			for (int i = 0; i < movesAmount; i++) {
-				myVelocity += moves[i];
-			}
+				// Runs for every event of the tracked touch. It keeps the last up to 5 moves in a ring
+				// buffer and averages them for the release velocity.
+				movesAmount = Mathf.Min(5, movesAmount + 1);
+				moves[movesIndex] = (curXPos - prevXPos);
+				movesIndex += 1;
+				if (movesIndex > 4) movesIndex = 0;
+				prevXPos = curXPos;
+				myVelocity = 0;
+				for (int i = 0; i < movesAmount; i++) {
+					myVelocity += moves[i];
+				}
 			
-			myVelocity /= movesAmount;
+				myVelocity /= movesAmount;
+			}
 			
 			
 			if (MyTouchIndex == inputTouch.touchIndex) {

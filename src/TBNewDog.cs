@@ -204,6 +204,7 @@ public class TBNewDog : TBLivingObject
         StopCoroutine("NoticeTarget");
         StopCoroutine("AttackBark");
         StopCoroutine("ChaseBark");
+        bChaseBarking = false;
         StopCoroutine("DelayedSetActive");
 
         if (AnimDog != null)
@@ -421,7 +422,7 @@ public class TBNewDog : TBLivingObject
                 {
                     float newTargetDistanceSqr = (DogTransform.position - chaseTarget.position).sqrMagnitude;
 
-                    if (newTargetDistanceSqr <= ignoreDistanceSqr)
+                    if (newTargetDistanceSqr <= ignoreDistanceSqr && newTargetDistanceSqr < targetDistanceSqr)
                     {
                         targetDistanceSqr = newTargetDistanceSqr;
                         curTargetTransform = chaseTarget;

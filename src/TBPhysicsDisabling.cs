@@ -36,6 +36,7 @@ public class TBPhysicsDisabling : MonoBehaviour {
 	
 	void OnDisable(){
 		if(setupDone){
+			setupDone = false;
 			TBEditor.EditorModeChanged -= OnEditorModeChanged;
 			TBEditor.RestoreObjectsCallback -= OnEditorModeChanged;
 		}

@@ -9,7 +9,7 @@ public class TBPreloadObjects : MonoBehaviour {
 	IEnumerator Start () {	
 		foreach(string s in PreloadThese){
 			GameObject obj = Instantiate(Resources.Load(s, typeof(GameObject)), Vector3.up * 1000, Quaternion.identity) as GameObject;
-			FS_ShadowSimple shadow = GetComponentInChildren<FS_ShadowSimple>();
+			FS_ShadowSimple shadow = obj.GetComponentInChildren<FS_ShadowSimple>();
 			if(shadow != null){
 				shadow.BecomeDynamic();
 			}

@@ -322,7 +322,7 @@ public class TBRobot : TBLivingObject {
 		MyForce.force = Vector3.zero;
 		MyForce.relativeForce = Vector3.zero;
 		MyForce.torque = Vector3.zero;
-		MyForce.relativeForce = Vector3.zero;
+		MyForce.relativeTorque = Vector3.zero;
 		
 		MyAnimation.CrossFade(attackAnim.name, 0.15f);
 

@@ -129,6 +129,8 @@ public class TBShelfItem : TBGUIElement{
 		TBDraggable draggable = newObject.GetComponentInChildren<TBDraggable>();
 		if(draggable == null){
 			Debug.LogError("no draggable found in object "+ newObject);
+			DestroyImmediate(newObject);
+			return null;
 		}
 		draggable.RemoveShadow();
 		TBShelfItem draggableShelfItem = null;	
@@ -224,6 +226,7 @@ public class TBShelfItem : TBGUIElement{
 			TBDraggable draggable = newObject.GetComponentInChildren<TBDraggable>();
 			if(draggable == null){
 				Debug.LogWarning("TBShelfItem.CreateInstance... newObject "+newObject.name+"contains no draggable!(?)");
+				return;
 			}
 			StartCoroutine(DeferredDraggableSetup(draggable, vt));			
 			controller.adjustMenuAfterObjectDrag(newObject);

@@ -73,12 +73,12 @@ public class TBSystemSettings : MonoBehaviour
 		int forcedDeviceLevel = PlayerPrefs.GetInt("forcedDeviceLevel", -1);
 		forceAA = PlayerPrefs.GetInt("force_aa", 0) == 1 ? true : false;
 
+		// Check facade for possible display of web view, in which case we disable the auto shutdown of the static app at quit
+		Facade.OnWebViewWillAppear += FacadeOnOnWebViewWillAppear;
+		Facade.OnWebViewDidDisappear += FacadeOnOnWebViewDidDisappear;
+
 		if (forcedDeviceLevel == -1)
 		{
-			// Check facade for possible display of web view, in which case we disable the auto shutdown of the static app at quit
-			Facade.OnWebViewWillAppear += FacadeOnOnWebViewWillAppear;
-			Facade.OnWebViewDidDisappear += FacadeOnOnWebViewDidDisappear;
-
 			switch (SystemInfo.deviceModel)
 			{
 				case "Amazon KFJWI":

@@ -51,8 +51,11 @@ public class TBTemporaryRigidbodyParent : MonoBehaviour
 			Debug.Log("making new collider at height " + collidersStart);
 			BoxCollider boxCollider = (BoxCollider)gameObject.AddComponent("BoxCollider");
 			Debug.Log("new box collider center " + boxCollider.center + ", size " + boxCollider.size);
-			Vector3 center = boxCollider.center;
-			boxCollider.center = center;
+			// Spans the inner boxes, from the lowest collider up to the top of their renderers.
+			Vector3 center = overallBounds.center;
+			center.y = (collidersStart + overallBounds.max.y) * 0.5f;
+			boxCollider.center = transform.InverseTransformPoint(center);
+			boxCollider.size = new Vector3(overallBounds.size.x, overallBounds.max.y - collidersStart, overallBounds.size.z);
 			Debug.Log("new box collider center " + boxCollider.center + ", size " + boxCollider.size);
 		}
 	}

@@ -17,6 +17,7 @@ public class DrivingTests
 		return v.x * f.x + v.y * f.y + v.z * f.z;
 	}
 	static dynamic Audio(Play p, string obj) { return Obj(p, obj).audio; }
+	static dynamic Current(Play p) { return Get(p, "MusicPlayer8bars", "currentAs", "MusicEngine8Bars"); }
 	static bool Intro(Play p, string player = Music) { return Get(p, "MusicPlayer8bars", "introModeIsActive", player); }
 
 	// Job 3: a finger ahead drives forward and ends the music's intro mode, a finger right steers right, releasing brakes.
@@ -140,7 +141,7 @@ public class DrivingTests
 		for (int i = 0; i < 22; i++)
 		{
 			if (i > 0) play.Then(i == 2 ? "send MusicEngine8Bars setIntroMode false\nwait 9.6" : "wait 9.6");
-			clips.Add(Audio(play, "as1").clip.name);
+			clips.Add(Current(play).clip.name);
 		}
 		Assert.Equal(new[] { 0, 1, 17 }, Enumerable.Range(0, 22).Where(i => clips[i] == "introLoop"));
 		Assert.Equal(new[] { 2, 7, 12, 18 }, Enumerable.Range(0, 22).Where(i => clips[i] == "mainTheme"));
@@ -158,6 +159,11 @@ public class DrivingTests
 		Assert.Equal(10, random.Take(10).Distinct().Count());
 		Assert.NotEqual(random[9], random[10]);
 		Assert.Equal(8, ((IList)Get(play, "MusicPlayer8bars", "availableLoops", "MusicEngine8Bars")).Count);
+		// In a clip's last second the next one waits on the other source while this one plays to its end.
+		play.Then("wait 6.2");
+		dynamic previous = Audio(play, Current(play) == Audio(play, "as1") ? "as2" : "as1");
+		Assert.True(previous.isPlaying && previous.time > 9f && previous.clip.name == clips[21]);
+		Assert.NotEqual(clips[21], Current(play).clip.name);
 	}
 
 	// Edit mode sweeps both low-pass filters down to 1000 Hz within 0.5 s; leaving it sweeps them back and off.
@@ -177,7 +183,7 @@ public class DrivingTests
 		}
 	}
 
-	// music_enabled 0 in the phone's settings before the start keeps the music off.
+	// music_enabled 0 in the phone's settings before the start keeps the music off; set while away, it stops all of it.
 	[Fact]
 	public void MusicDisabledInPrefsStaysSilent()
 	{
@@ -185,6 +191,9 @@ public class DrivingTests
 		Assert.False(Get(play, "MusicPlayer8bars", "musicIsActive"));
 		Assert.False(Audio(play, "as1").isPlaying);
 		Assert.Null(Audio(play, "as1").clip);
+		// Turned off while the flight layer plays, the layer stops with the loops.
+		play = Play.Run("seed 1\nlevel Intro\nframes 2\nlevel Drive\nwait 2.5\nsend CarWithCharacter activateWings\nshake\nwait 1\npause\npref music_enabled 0\nresume");
+		Assert.False(Audio(play, "asExtra").isPlaying || Audio(play, "as1").isPlaying || Audio(play, "as2").isPlaying);
 	}
 
 	// Job 14: GoHomeButton while flying: the flight layer fades out, the white backdrop fades in, then the Menu loads.

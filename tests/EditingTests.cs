@@ -88,7 +88,7 @@ public class EditingTests
 	[Fact]
 	public void ShelfFlingKeepsMomentumAndStaysWithinLimits()
 	{
-		Play play = Play.Run(Edit + "down 700 100\nmove 680 100\nmove 660 100\nmove 640 100\nup 640 100");
+		Play play = Play.Run(Edit + "down 700 100\nmove 660 100\nmove 620 100\nmove 580 100\nup 580 100");
 		float released = Pos(play, "ItemsBase").x;
 		play.Then("wait 1");
 		Assert.InRange((float)Pos(play, "ItemsBase").x, released - 0.5f, released - 0.05f);
@@ -159,6 +159,9 @@ public class EditingTests
 		Assert.True(Get(play, "TBEditor", "deleteMode"));
 		Assert.False(Showing(play));
 		Assert.NotNull(Obj(play, Block).GetComponent("TrashcanShake"));
+		Assert.Equal(2, Count(play, 0));
+		// Pressed on one block and released over the other, neither goes; the next tap still deletes.
+		play.Then("down 454 355\nframes 3\nmove 845 355\nup 845 355\nwait 0.5");
 		Assert.Equal(2, Count(play, 0));
 		play.Then("tap 454 355\nwait 0.5");
 		Assert.Equal(3, Count(play, 0));
@@ -234,7 +237,7 @@ public class EditingTests
 	}
 
 	// Job 23: homing spreads to child bodies, lightens them for extra gravity (High); items kinematic at once in
-	// Drive; the box stack falls as one body until it hits the ground.
+	// Drive; the box stack falls as one body, in one box around its boxes, until it hits the ground.
 	[Fact]
 	public void PhysicsHelpersInDriveLevel()
 	{
@@ -244,6 +247,7 @@ public class EditingTests
 		Assert.True(Obj(play, "Ball").GetComponent("TBHoming").IsInvoking("ExtraPhysics"));
 		Assert.True(Obj(play, "Crate1").rigidbody.isKinematic && Obj(play, "StackBox0").rigidbody.isKinematic);
 		Assert.False(Obj(play, "BoxStack").rigidbody.isKinematic);
+		Assert.Equal("(3.0, 1.0, 1.0)", Obj(play, "BoxStack").collider.size.ToString());
 		play.Then("wait 1");
 		Assert.True(play.Has("collision! Ground"));
 		Assert.False(Obj(play, "StackBox0").rigidbody.isKinematic);

@@ -65,5 +65,9 @@ public class MenuTests
 		Assert.False((bool)play.Get("UnityEngine.Host", "QuitRequested"));
 		play.Then("webview close");
 		Assert.True(play.Has("TBSystemSettings.FacadeOnOnWebViewDidDisappear"));
+		// A device level stored by an earlier start (High) expects the web view's pause as well.
+		play = Play.Run("pref forcedDeviceLevel 3\nlevel Intro\nwait 1\nlevel Menu\nwait 1\nwebview open\nwait 0.5");
+		Assert.True(play.Has("Expected Application Pause"));
+		Assert.False((bool)play.Get("UnityEngine.Host", "QuitRequested"));
 	}
 }

@@ -274,12 +274,14 @@ public class WorldTests
 		Assert.Equal(1, Count(p, "shutting down"));
 	}
 
-	// Close to the stopped car the robot smashes the ground (clip event): the car is thrown up and away, then it works on.
+	// Close to the stopped car the robot stops turning and smashes the ground (clip event): the car is thrown up and away,
+	// then it works on.
 	[Fact]
 	public void RobotSmashesGroundUnderCloseCar()
 	{
 		Play p = Play.Run(Hit + "wait 0.8\ndown 900 550\nwait 1.2\nup 900 550");
 		To(p, "Robot", "Attacking", 1);
+		Assert.Equal(0f, (float)Get(p, "TBRobot", "MyForce", "Robot").relativeTorque.magnitude);
 		Assert.True(Playing(p, "robotModel", "smashground"));
 		Assert.StartsWith("robotAttack", Voice(p, "Robot", "VoiceAudio"));
 		Until(p, () => Obj(p, Car).rigidbody.velocity.y > 3, 1);

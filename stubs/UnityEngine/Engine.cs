@@ -249,6 +249,7 @@ namespace UnityEngine
 			pendingDestroys.RemoveAll(p => p.Key.destroyed);
 			MonoBehaviour[] survivors = Active<MonoBehaviour>().ToArray();
 			Application.loadedLevel = index;
+			Time.levelLoadTime = Time.time;
 			int before = scene.Count;
 			building = true;
 			try { levels[index].Value(); }

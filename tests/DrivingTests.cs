@@ -20,7 +20,7 @@ public class DrivingTests
 	static dynamic Current(Play p) { return Get(p, "MusicPlayer8bars", "currentAs", "MusicEngine8Bars"); }
 	static bool Intro(Play p, string player = Music) { return Get(p, "MusicPlayer8bars", "introModeIsActive", player); }
 
-	// Job 3: a finger ahead drives forward and ends the music's intro mode, a finger right steers right, releasing brakes.
+	// A finger ahead drives forward and ends the music's intro mode, a finger right steers right, releasing brakes.
 	[Fact]
 	public void FingerOnGroundDrivesSteersAndReleaseBrakes()
 	{
@@ -47,7 +47,7 @@ public class DrivingTests
 		Assert.InRange(Forward(play), -100f, -3f);
 	}
 
-	// Job 4: on its roof the car is righted (upright, lifted) after 2 s; a shake jumps, at most once per 2 s. Tipped on
+	// On its roof the car is righted (upright, lifted) after 2 s; a shake jumps, at most once per 2 s. Tipped on
 	// its nose, rear wheels in the air, it is righted too; short starts from rest are no stuck spell.
 	[Fact]
 	public void CarOnRoofOrRearWheelsUpIsRightedAndShakeJumpsOncePerTwoSeconds()
@@ -78,7 +78,7 @@ public class DrivingTests
 		Assert.InRange((float)Obj(play, Car).transform.position.z, 2.5f, 4f);
 	}
 
-	// Job 5: driving fast the camera zooms out with speed, is held inside the world edges (z at most 100 - 102.2)
+	// Driving fast the camera zooms out with speed, is held inside the world edges (z at most 100 - 102.2)
 	// and carries the GUI secondary camera as its child.
 	[Fact]
 	public void CameraZoomsOutWithSpeedInsideWorldEdges()
@@ -94,7 +94,7 @@ public class DrivingTests
 		Assert.Equal(2f, (float)gui.depth);
 	}
 
-	// Job 6: wings then off the ground within 1 s: wings out with their sound, wind and the music's flight layer
+	// Wings then off the ground within 1 s: wings out with their sound, wind and the music's flight layer
 	// fade in, the fall is held at maxFallSpeed; landing folds the wings and fades both out.
 	[Fact]
 	public void WingsThenJumpFliesUntilLanding()
@@ -131,7 +131,7 @@ public class DrivingTests
 		Assert.Equal("wingsIn", Audio(play, "Settings").clip.name);
 	}
 
-	// Job 13: the menu's player sampled mid-clip: intro loops in intro mode, then the main theme every 5th clip (the intro
+	// The menu's player sampled mid-clip: intro loops in intro mode, then the main theme every 5th clip (the intro
 	// instead every 4th time), the forced follow-ups, random loops without repeats, the pool refilled without the last.
 	[Fact]
 	public void MusicSequenceFollowsThemeIntervalsAndForcedFollowUps()
@@ -196,7 +196,7 @@ public class DrivingTests
 		Assert.False(Audio(play, "asExtra").isPlaying || Audio(play, "as1").isPlaying || Audio(play, "as2").isPlaying);
 	}
 
-	// Job 14: GoHomeButton while flying: the flight layer fades out, the white backdrop fades in, then the Menu loads.
+	// GoHomeButton while flying: the flight layer fades out, the white backdrop fades in, then the Menu loads.
 	[Fact]
 	public void GoHomeFadesToMenuAndStopsMusicLayers()
 	{

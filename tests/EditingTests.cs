@@ -23,7 +23,7 @@ public class EditingTests
 	static bool Showing(Play p) { return Get(p, "TBGUIController", "menuShowing", "GUICamera"); }
 	static object CamSettings(Play p, string which) { return p.Get("TBMainCamera", which + "CameraSettings", "Main Camera"); }
 
-	// Job 15, and TBHoming: homes are set where objects stand when edit mode ends. Leaving edit mode wakes the living
+	// TBHoming: homes are set where objects stand when edit mode ends. Leaving edit mode wakes the living
 	// objects (a dog from the shelf), entering it deactivates them.
 	[Fact]
 	public void EditModeLiftsCarAndGoBackSetsHomesSavesDropsCarAndWakesLivingObjects()
@@ -48,7 +48,7 @@ public class EditingTests
 		Assert.False(Get(play, "TBDog", "bActive", "ItemDog(Clone)"));
 	}
 
-	// Job 16: one item per config, 400 px apart; the toggle button hides and shows the shelf with its sounds. The
+	// One item per config, 400 px apart; the toggle button hides and shows the shelf with its sounds. The
 	// hidden shelf lies off screen: a hold where the block icon was takes nothing; shown again, it takes one.
 	[Fact]
 	public void ShelfHoldsOneItemPerConfigAndToggleHidesAndShowsIt()
@@ -99,7 +99,7 @@ public class EditingTests
 		Assert.Equal(-3.8f, (float)Pos(play, "ItemsBase").x, 3);
 	}
 
-	// Job 17: moving up from an item takes one; the new block follows the finger to (400, 450).
+	// Moving up from an item takes one; the new block follows the finger to (400, 450).
 	[Fact]
 	public void TakingFromShelfPutsItemUnderFingerAndCountsDown()
 	{
@@ -128,7 +128,7 @@ public class EditingTests
 		Assert.Equal(-4.12f, (float)Pos(play, "ItemsBase").x, 3);
 	}
 
-	// Job 18: drag (held above the shelf), twist, drop; pan; pinch within its limits.
+	// Drag (held above the shelf), twist, drop; pan; pinch within its limits.
 	[Fact]
 	public void DragTwistDropPanAndPinch()
 	{
@@ -150,7 +150,7 @@ public class EditingTests
 		Assert.Equal("(30.0, 0.0, 30.0)", Pos(play, "Crate1").ToString());
 	}
 
-	// Job 19: a tap in delete mode destroys an object, its shelf item gets one back; a second bomb tap stops the
+	// A tap in delete mode destroys an object, its shelf item gets one back; a second bomb tap stops the
 	// countdown, a third lets it run: all go, the shelf opens.
 	[Fact]
 	public void DeleteTapAndBomb()
@@ -178,7 +178,7 @@ public class EditingTests
 		Assert.DoesNotContain("Exception", play.Output);
 	}
 
-	// Job 20: homing runs 0.65 s; the fallen ball, out of view and within 10 of home, is put home (y 8) at once;
+	// Homing runs 0.65 s; the fallen ball, out of view and within 10 of home, is put home (y 8) at once;
 	// the flight stops; the clean-up sound plays. In view (the test puts it before the car) it eases home.
 	[Fact]
 	public void RestoreBringsHomingObjectsHome()
@@ -199,7 +199,7 @@ public class EditingTests
 		Assert.Equal("(35.0, 8.0, -30.0)", Pos(play, "Ball").ToString());
 	}
 
-	// Job 21: leaving edit mode saves prefab name, home, car pose at entry; the next start rebuilds the block
+	// Leaving edit mode saves prefab name, home, car pose at entry; the next start rebuilds the block
 	// there, off the shelf, and puts the car at the saved x/z, y 50.
 	[Fact]
 	public void LeavingEditModeSavesAndNextStartLoads()
@@ -221,7 +221,7 @@ public class EditingTests
 		Assert.Equal(string.Format("({0:0.0}, 50.0, {1:0.0})", car.x, car.z), Pos(next, Car).ToString());
 	}
 
-	// Job 22: each prefab is made 1000 up, destroyed 0.05 s later; then the editor's lists are refreshed.
+	// Each prefab is made 1000 up, destroyed 0.05 s later; then the editor's lists are refreshed.
 	[Fact]
 	public void PreloadMakesAndDestroysPrefabsThenRefreshesLists()
 	{
@@ -236,7 +236,7 @@ public class EditingTests
 		Assert.Equal(4, ((Array)Get(play, "TBEditor", "draggableObjects", "Editor")).Length);
 	}
 
-	// Job 23: homing spreads to child bodies, lightens them for extra gravity (High); items kinematic at once in
+	// Homing spreads to child bodies, lightens them for extra gravity (High); items kinematic at once in
 	// Drive; the box stack falls as one body, in one box around its boxes, until it hits the ground.
 	[Fact]
 	public void PhysicsHelpersInDriveLevel()

@@ -51,7 +51,7 @@ public class MenuTests
 		Assert.True((bool)play.Get("UnityEngine.Host", "QuitRequested"));
 	}
 
-	// Job 28: while the SDK's parental gate is up the start button does nothing; while its web view covers
+	// While the SDK's parental gate is up the start button does nothing; while its web view covers
 	// the game the pause is expected, so a device that would switch AA on and quit goes on.
 	[Fact]
 	public void ParentalGateHoldsTheStartButtonAndWebViewPauseIsExpected()

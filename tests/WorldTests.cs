@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-// Jobs 7-12 on the Drive level (clouds and trash can on the Editor level), driven by touch as a player would.
+// World objects on the Drive level (clouds and trash can on the Editor level), driven by touch as a player would.
 public class WorldTests
 {
 	const string Car = "CarWithCharacter", Drive = "seed 1\nlevel Drive\nwait 1\n", Hit = Drive + "down 512 40\nwait 2.3\nup 512 40\n";
@@ -21,7 +21,7 @@ public class WorldTests
 	static void Until(Play p, Func<bool> done, float seconds) { for (float t = 0; !done(); t += 0.05f, p.Then("frames 3")) Assert.True(t < seconds); }
 	static void To(Play p, string obj, string state, float seconds) { Until(p, () => State(p, obj) == state, seconds); }
 
-	// Job 7: the goal (z 12) cheers; the start gate (z 24, entered at ~3.8 s) counts down, beeps (0.3 s) after delayTime1
+	// The goal (z 12) cheers; the start gate (z 24, entered at ~3.8 s) counts down, beeps (0.3 s) after delayTime1
 	// and delayTime2 (0.5 s each), then plays the gateGo one-shot after delayTime3.
 	[Fact]
 	public void GoalCheersAndStartGateBeepsAfterItsDelays()
@@ -55,7 +55,7 @@ public class WorldTests
 		Assert.False(Obj(p, "DriveThroughGoal").audio.isPlaying);
 	}
 
-	// Job 8: the car's first collider in AnimationZone blends ZoneUp (once), its last out ZoneDown; on the skid pad grip 40
+	// The car's first collider in AnimationZone blends ZoneUp (once), its last out ZoneDown; on the skid pad grip 40
 	// and traction control off till the last wheel leaves; the dog in the car-only zone counts for nothing.
 	// TBProximityTrigger logs its deprecation.
 	[Fact]
@@ -108,7 +108,7 @@ public class WorldTests
 		Assert.True((float)Pos(p, "Stalker").x < x - 0.3f);
 	}
 
-	// Job 9: TimedOn after inactiveTime (1 s), TimedOff after activeTime (2 s), again; render queue 1; the sound zone plays
+	// TimedOn after inactiveTime (1 s), TimedOff after activeTime (2 s), again; render queue 1; the sound zone plays
 	// as the car enters; the sign and the particles (6 above) face the car.
 	[Fact]
 	public void TimedAnimationAlternatesSoundZonePlaysLookAtsFaceCar()
@@ -146,7 +146,7 @@ public class WorldTests
 		Assert.True(a.All(x => Math.Abs(x) <= 5) && a.Distinct().Count() > 3 && can.localPosition.magnitude <= 0.0101f);
 	}
 
-	// Job 10: the visible car within ignoreDistance (not touching): TBDog barks, chases, attacks the stopped car (explosion).
+	// The visible car within ignoreDistance (not touching): TBDog barks, chases, attacks the stopped car (explosion).
 	[Fact]
 	public void DogSeesCarBarksChasesAndAttacks()
 	{
@@ -210,7 +210,7 @@ public class WorldTests
 		Assert.StartsWith("newDogAttack", Voice(p, "NewDog", "DogAudio"));
 	}
 
-	// Job 11: the idle bird tweets; the car near: lift off (scared, wings flap), flee rising with chased sounds, land, tweet.
+	// The idle bird tweets; the car near: lift off (scared, wings flap), flee rising with chased sounds, land, tweet.
 	[Fact]
 	public void BirdTweetsFleesTheCarAndLands()
 	{
@@ -250,7 +250,7 @@ public class WorldTests
 		Assert.True(Playing(p, "birdModel", "birdflyAnimEvents"));
 	}
 
-	// Job 12: a gentle touch leaves the robot off, a hard one starts it: it walks, punches the barrel away, turns now and
+	// A gentle touch leaves the robot off, a hard one starts it: it walks, punches the barrel away, turns now and
 	// then; rammed while the finger is down it shuts down.
 	[Fact]
 	public void RobotStartsOnHardHitWorksAndShutsDown()

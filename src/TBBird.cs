@@ -180,10 +180,10 @@ public class TBBird : TBLivingObject
 			avoidTargets[i] = avoidList[i].transform;
 		}
 		
-		TBBirdAnimEvents tbAnim = GetComponentInChildren<TBBirdAnimEvents>();
-		if( tbAnim != null )
+		TBBirdAnimEvents animEventScript = GetComponentInChildren<TBBirdAnimEvents>();
+		if( animEventScript != null )
 		{
-			tbAnim.MyBirdScript = this;
+			animEventScript.MyBirdScript = this;
 		}
 		
 		RBBird = rigidbody;
@@ -451,29 +451,29 @@ public class TBBird : TBLivingObject
 		if( MyTransform.position.x < MaxTopLeft.x )
 		{
 			angle = Vector3.Angle(Vector3.right, MyTransform.forward);
-			float left = Vector3.Dot(MyTransform.right, Vector3.right);
-			angle = left < 0 ? angle * -1 : angle;
+			float angleSign = Vector3.Dot(MyTransform.right, Vector3.right);
+			angle = angleSign < 0 ? angle * -1 : angle;
 			return true;
 		}
 		else if (MyTransform.position.z > MaxTopLeft.y)
 		{
 			angle = Vector3.Angle(Vector3.back, MyTransform.forward);
-			float left = Vector3.Dot(MyTransform.right, Vector3.back);
-			angle = left < 0 ? angle * -1 : angle;
+			float angleSign = Vector3.Dot(MyTransform.right, Vector3.back);
+			angle = angleSign < 0 ? angle * -1 : angle;
 			return true;
 		}
 		else if (MyTransform.position.x > MaxBottomRight.x)
 		{
 			angle = Vector3.Angle(Vector3.left, MyTransform.forward);
-			float left = Vector3.Dot(MyTransform.right, Vector3.left);
-			angle = left < 0 ? angle * -1 : angle;
+			float angleSign = Vector3.Dot(MyTransform.right, Vector3.left);
+			angle = angleSign < 0 ? angle * -1 : angle;
 			return true;
 		}
 		else if (MyTransform.position.z < MaxBottomRight.y)
 		{
 			angle = Vector3.Angle(Vector3.forward, MyTransform.forward);
-			float left = Vector3.Dot(MyTransform.right, Vector3.forward);
-			angle = left < 0 ? angle * -1 : angle;
+			float angleSign = Vector3.Dot(MyTransform.right, Vector3.forward);
+			angle = angleSign < 0 ? angle * -1 : angle;
 			return true;
 		}
 		angle = 0;
@@ -545,12 +545,12 @@ public class TBBird : TBLivingObject
 		{
 			if( avoidTarget != null )
 			{
-				float tempDot = (MyTransform.position - avoidTarget.position).sqrMagnitude;
-				if( tempDot <= ignoreDistanceOthersSqr )
+				float avoidTargetDistSqr = (MyTransform.position - avoidTarget.position).sqrMagnitude;
+				if( avoidTargetDistSqr <= ignoreDistanceOthersSqr )
 				{
-					if( tempDot < distToTargetSqr )
+					if( avoidTargetDistSqr < distToTargetSqr )
 					{
-						distToTargetSqr = tempDot;
+						distToTargetSqr = avoidTargetDistSqr;
 						usedIgnoreDistanceSqr = ignoreDistanceOthersSqr;
 						curTargetTransform = avoidTarget;
 					}
@@ -602,12 +602,11 @@ public class TBBird : TBLivingObject
 			currentFlySpeed = Mathf.Lerp(MinFlightSpeed,MaxFlightSpeed,distToTargetLerp);
 			flyAnim.speed = 1f + distToTargetLerp;
 			
-			float targetTurnMultiplier = 1f;
 			float randomTurnMultiplier = 1f;
 			bool bIsStuck = HandleStuck(out randomTurnMultiplier);
 			
 			//Move forward
-			Vector3 moveForce = new Vector3(0,0,currentFlySpeed*targetTurnMultiplier);
+			Vector3 moveForce = new Vector3(0,0,currentFlySpeed);
 			RBBirdForce.relativeForce = moveForce;
 			
 			float betweenAngle = 0;
@@ -615,8 +614,8 @@ public class TBBird : TBLivingObject
 			if( !bIsStuck && !bEdges )//away from edges, avoid curTargetTransform
 			{
 				betweenAngle = Vector3.Angle(curTargetTransform.position - MyTransform.position,MyTransform.forward);
-    			float left = Vector3.Dot(MyTransform.right, curTargetTransform.position-MyTransform.position);
-				betweenAngle = left > 0 ? betweenAngle * -1 : betweenAngle;
+    			float targetSide = Vector3.Dot(MyTransform.right, curTargetTransform.position-MyTransform.position);
+				betweenAngle = targetSide > 0 ? betweenAngle * -1 : betweenAngle;
 				//turn away based on distance from target
 				float useDist = distToTargetLerp;
 				if( usedIgnoreDistanceSqr < distToTargetSqr )

@@ -122,15 +122,15 @@ public class TBRobot : TBLivingObject {
 		}
 		
 		// find normalized dotproduct of collision normals with relative velocity vector
-		float normalizedDotproducts = 0f;
+		float maxNormalDot = 0f;
 		
 		foreach(ContactPoint contactPoint in collision.contacts)
 		{
 			float dot = Mathf.Abs(Vector3.Dot(contactPoint.normal, collision.relativeVelocity.normalized));
-			normalizedDotproducts = Mathf.Max(dot, normalizedDotproducts);
+			maxNormalDot = Mathf.Max(dot, maxNormalDot);
 		}
 		
-		if (collision.relativeVelocity.sqrMagnitude * normalizedDotproducts > collisionSpeedForActivationSqr)
+		if (collision.relativeVelocity.sqrMagnitude * maxNormalDot > collisionSpeedForActivationSqr)
 		{
 			if (MyState == RobotState.Off)
 			{
@@ -293,10 +293,10 @@ public class TBRobot : TBLivingObject {
 			shutdownAnim2.layer = 1;
 		}
 		
-		TBHoming animHomingScript = GetComponentInChildren<TBHoming>();
-		if (animHomingScript != null)
+		TBHoming homingScript = GetComponentInChildren<TBHoming>();
+		if (homingScript != null)
 		{
-			animHomingScript.MyLivingObject = gameObject;
+			homingScript.MyLivingObject = gameObject;
 		}
 		
 		EngineAudio.volume = 0f;
@@ -559,12 +559,12 @@ public class TBRobot : TBLivingObject {
 		
 		MyForce.relativeForce = Vector3.zero;
 		
-		float turnTowards = 1.0f;
+		float turnSign = 1.0f;
 		if (Random.value < 0.5f)
 		{
-			turnTowards = -1f;
+			turnSign = -1f;
 		}
-		MyForce.relativeTorque = new Vector3(0f, turnTowards * BigTurnSpeed, 0f);
+		MyForce.relativeTorque = new Vector3(0f, turnSign * BigTurnSpeed, 0f);
 		
 		yield return new WaitForSeconds(Random.Range(BigTurnTimeRange.x, BigTurnTimeRange.y));
 		

@@ -53,7 +53,7 @@ public class TBDog : TBLivingObject
 	private float ignoreDistanceSqr;		// ignoreDistance squared
 	private float maxDistToWarpToRBSqr;		// maximum distance between agent and dog before agent warps to dog's position
 	private float minimumDistanceSqr;		// distance between which the dog considers that it should be trying to attack
-	private float slowdownDistanceSqr;		// slowdownDistanceSqr squared
+	private float slowdownDistanceSqr;		// slowdownDistance squared
 
 	private Rigidbody RBDog;				// reference to dog's rb
 	private Collider DogCollider;			// dog's collider to ignore in collision test
@@ -73,7 +73,7 @@ public class TBDog : TBLivingObject
 	private bool bIsLevel;					// false if we're in the main menu, true if not
 
 	public bool TestIfInView = true;		// true if we should only notice the car if it's in view
-	private bool bActive = true;				// reference to PickupActiveCondition set on OnActivate: if false then OnCollide will be ignored
+	private bool bActive = true;				// set by doActivate/doDeactivate: if false, IWasPushed, UpdateAgent and UpdateRBForces do nothing
 
 	private AgentState MyState; 			// keeps track of dog's state
 	
@@ -117,16 +117,16 @@ public class TBDog : TBLivingObject
 		curTargetTransform = targetTransform;
 
 		//find all birds in level by tag. Used for initiating pursuit
-		GameObject[] tempFishyArr = GameObject.FindGameObjectsWithTag("Bird");
-		chaseTargets = new Transform[tempFishyArr.Length];
+		GameObject[] birdObjects = GameObject.FindGameObjectsWithTag("Bird");
+		chaseTargets = new Transform[birdObjects.Length];
 		for (int i = 0; i < chaseTargets.Length; ++i)
-			chaseTargets[i] = tempFishyArr[i].transform;
+			chaseTargets[i] = birdObjects[i].transform;
 		
 		//TBDogNotifyOnCollision is a script that notifies the dog if it got hoofed
-		TBDogNotifyOnCollision dogScript = gameObject.GetComponentInChildren<TBDogNotifyOnCollision>();
-		if(dogScript != null)
+		TBDogNotifyOnCollision collisionNotifier = gameObject.GetComponentInChildren<TBDogNotifyOnCollision>();
+		if(collisionNotifier != null)
 		{
-			dogScript.MyDogScript = this;	// notify dog of this script
+			collisionNotifier.MyDogScript = this;	// notify dog of this script
 		}
 
 		// get rb
@@ -397,18 +397,18 @@ public class TBDog : TBLivingObject
 		if(bActive && agent != null)
 		{
 			//find the sqr distance between the dog and the targets
-			float curTargetingSqr = (AgentTransform.position-targetTransform.position).sqrMagnitude;
+			float curTargetDistanceSqr = (AgentTransform.position-targetTransform.position).sqrMagnitude;
 			float dogDistanceSqr = (AgentTransform.position-DogTransform.position).sqrMagnitude;
 			curTargetTransform = targetTransform;
 
 			// cycle through the birds: a bird within range becomes the target
-			foreach(Transform fishy in chaseTargets)
+			foreach(Transform bird in chaseTargets)
 			{
-				float fishyDist = (AgentTransform.position-fishy.position).sqrMagnitude;
-				if(fishyDist <= ignoreDistanceSqr)
+				float birdDistanceSqr = (AgentTransform.position-bird.position).sqrMagnitude;
+				if(birdDistanceSqr <= ignoreDistanceSqr)
 				{
-					curTargetingSqr = fishyDist;
-					curTargetTransform = fishy;
+					curTargetDistanceSqr = birdDistanceSqr;
+					curTargetTransform = bird;
 				}
 			}
 			
@@ -418,13 +418,13 @@ public class TBDog : TBLivingObject
 				if(curTargetTransform == targetTransform)
 				{ 
 					// if the target is the car, we need to do a test to see if it's visible or not
-					if(curTargetingSqr <= ignoreDistanceSqr && TestVision())
+					if(curTargetDistanceSqr <= ignoreDistanceSqr && TestVision())
 					{ // if close and visible, start "notice target" sequence
 						StartCoroutine("NoticeTarget");
 					}
 				}else{
 					// we're only chasing birds, so don't bother testing for visible distance, just go
-					if(curTargetingSqr <= ignoreDistanceSqr)
+					if(curTargetDistanceSqr <= ignoreDistanceSqr)
 					{
 						StartCoroutine("NoticeTarget");
 					}
@@ -440,7 +440,7 @@ public class TBDog : TBLivingObject
 					// if the dog has been chasing for too long, ignore the car
 					StartCoroutine("Ignore", 30f);
 				}
-				else if(curTargetingSqr <= ignoreDistanceSqr)
+				else if(curTargetDistanceSqr <= ignoreDistanceSqr)
 				{
 					// reset chase condition for "I quit" mode
 					ignoreTime = Time.time + ignoreCountdown;	// reset time
@@ -458,7 +458,7 @@ public class TBDog : TBLivingObject
 				}
 			}else if(MyState == AgentState.Dodging)
 			{
-				if(curTargetingSqr <= ignoreDistanceSqr)
+				if(curTargetDistanceSqr <= ignoreDistanceSqr)
 				{
 					ignoreTime = Time.time + ignoreCountdown;	// reset time and don't do anything
 				}
@@ -494,13 +494,13 @@ public class TBDog : TBLivingObject
 				// and sometimes it tries to go back/escape some obstacle
 				agent.Warp(DogTransform.position);
 			}
-			else if(curTargetingSqr <= slowdownDistanceSqr)
+			else if(curTargetDistanceSqr <= slowdownDistanceSqr)
 			{
 				// the reason we do this math stuff is that we want the dog to stop slowing down at a certain distance,
 				// but we also want there to be a maximum speed when the dog is further away
 				// below is the calculation:
 				float distanceToStart = slowdownDistanceSqr - minimumDistanceSqr;
-				float curDistance = curTargetingSqr - minimumDistanceSqr;
+				float curDistance = curTargetDistanceSqr - minimumDistanceSqr;
 				agent.speed = Mathf.Max(minAgentSpeed, defaultAgentSpeed*(curDistance/distanceToStart));   // keep the min
 			}
 			else
@@ -510,7 +510,7 @@ public class TBDog : TBLivingObject
 
 			// make a "chasing" dog bark sometimes
 			if(MyState == AgentState.Chasing && !bChaseBarking
-			   && curTargetingSqr>minimumDistanceSqr*5f && Random.value < .5f)
+			   && curTargetDistanceSqr>minimumDistanceSqr*5f && Random.value < .5f)
 			{
 				StartCoroutine("ChaseBark", Mathf.Min(.25f, Random.value));
 			}
@@ -528,7 +528,7 @@ public class TBDog : TBLivingObject
 				}
 			}
 			
-			if(MyState == AgentState.Chasing && curTargetingSqr<=minimumDistanceSqr*5 && !MeldaToSettings.CheckUpsideDown())
+			if(MyState == AgentState.Chasing && curTargetDistanceSqr<=minimumDistanceSqr*5 && !MeldaToSettings.CheckUpsideDown())
 			{ // attack if in close range while not flipped
 
 				float waitTime = 0f;
@@ -639,7 +639,7 @@ public class TBDog : TBLivingObject
 		if(!bActive) return;
 
 		// get distance between target and dog's transform
-		float distanceToPoint = (DogTransform.position-curTargetTransform.position).sqrMagnitude;
+		float targetDistanceSqr = (DogTransform.position-curTargetTransform.position).sqrMagnitude;
 
 		Vector3 forceToApply = ((AgentTransform.position-DogTransform.position))*RBForceMultiplier;
 
@@ -660,7 +660,7 @@ public class TBDog : TBLivingObject
 		float dir = 0f;	// used to make the dog turn to the left or right
 		float lrModifier = 1;	// modifier for turning
 		if(MyState == AgentState.Barking || MyState == AgentState.Attacking || 
-		   (distanceToPoint <= minimumDistanceSqr*10f && MyState != AgentState.Ignoring))
+		   (targetDistanceSqr <= minimumDistanceSqr*10f && MyState != AgentState.Ignoring))
 		{
 			angle = Vector3.Angle(curTargetTransform.position - DogTransform.position, DogTransform.forward);
 			dir = Vector3.Dot(DogTransform.right, curTargetTransform.position - DogTransform.position);

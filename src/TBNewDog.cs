@@ -331,9 +331,9 @@ public class TBNewDog : TBLivingObject
         if (TestIfInView)
         {
             // Test if we're on-screen before doing anything...
-            Vector3 viewSpaceCheck = Camera.main.WorldToScreenPoint(DogTransform.position);
+            Vector3 screenPos = Camera.main.WorldToScreenPoint(DogTransform.position);
 
-            if (viewSpaceCheck.x < 0f || viewSpaceCheck.y < 0f || viewSpaceCheck.x > Screen.width || viewSpaceCheck.y > Screen.height)
+            if (screenPos.x < 0f || screenPos.y < 0f || screenPos.x > Screen.width || screenPos.y > Screen.height)
             {
                 bShouldTestSight = false;
             }
@@ -391,7 +391,7 @@ public class TBNewDog : TBLivingObject
 
         yield return new WaitForSeconds(0.5f);
 
-        agentDestination = DogTransform.position + (DogTransform.position - curTargetTransform.position).normalized * distance;;
+        agentDestination = DogTransform.position + (DogTransform.position - curTargetTransform.position).normalized * distance;
 
         yield return new WaitForSeconds(Random.Range(1.75f, 2.5f));
 
@@ -411,7 +411,7 @@ public class TBNewDog : TBLivingObject
         if (bActive)
         {
             float targetDistanceSqr = (DogTransform.position - targetTransform.position).sqrMagnitude;
-            float dogToAgentDistance = (DogTransform.position - agentDestination).sqrMagnitude;
+            float destinationDistanceSqr = (DogTransform.position - agentDestination).sqrMagnitude;
 
             curTargetTransform = targetTransform;
 
@@ -505,10 +505,10 @@ public class TBNewDog : TBLivingObject
                 agentSpeed = 10f;
             }
 
-            else if (dogToAgentDistance <= slowdownDistanceSqr)
+            else if (destinationDistanceSqr <= slowdownDistanceSqr)
             {
                 float fullSpace = slowdownDistanceSqr - minimumDistanceSqr;
-                float newSpace = dogToAgentDistance - minimumDistanceSqr;
+                float newSpace = destinationDistanceSqr - minimumDistanceSqr;
 
                 agentSpeed = Mathf.Max(minDogSpeed, defaultAgentSpeed * (newSpace / fullSpace));
             }
@@ -570,7 +570,7 @@ public class TBNewDog : TBLivingObject
 
     private float DoAttackAnimation()
     {
-        float maxTime = 0f;
+        float animLength = 0f;
 
         string animToPlay = string.Empty;
 
@@ -580,24 +580,24 @@ public class TBNewDog : TBLivingObject
         {
             animToPlay = attackAnim1.name;
 
-            maxTime = attackAnim1.length;
+            animLength = attackAnim1.length;
         }
         else if (randomAnim == 1)
         {
             animToPlay = attackAnim2.name;
 
-            maxTime = attackAnim2.length;
+            animLength = attackAnim2.length;
         }
         else if (randomAnim == 2)
         {
             animToPlay = attackAnim3.name;
 
-            maxTime = attackAnim3.length;
+            animLength = attackAnim3.length;
         }
 
         AnimDog.CrossFade(animToPlay, 0.15f);
 
-        return maxTime;
+        return animLength;
     }
 
     private IEnumerator AttackBark()
@@ -658,7 +658,7 @@ public class TBNewDog : TBLivingObject
         if (!bActive)
             return;
 
-        float speedWeight = 1f;
+        float torqueWeight = 1f;
 
         float targetDistanceSqr =      (DogTransform.position - curTargetTransform.position).sqrMagnitude;
         float mainTargetDistanceSqr =  (DogTransform.position - targetTransform.position).sqrMagnitude;
@@ -675,7 +675,7 @@ public class TBNewDog : TBLivingObject
 
         if (MyState == DogState.Idle)
         {
-            speedWeight = 0f;
+            torqueWeight = 0f;
         }
 
         float repelPower = forcePower/3f ;
@@ -728,7 +728,7 @@ public class TBNewDog : TBLivingObject
             angleDot = Vector3.Dot(DogTransform.right, agentLookAtPoint - DogTransform.position);
             angleToTorque = angleDot < 0f ? angleToTorque * -1f : angleToTorque;
 
-            speedWeight *= 0.75f;
+            torqueWeight *= 0.75f;
         }
         else
         {
@@ -739,11 +739,11 @@ public class TBNewDog : TBLivingObject
 
             if (MyState == DogState.Ignoring)
             {
-                speedWeight *= 0.4f;
+                torqueWeight *= 0.4f;
             }  
         }
         
-        RBDogForce.relativeTorque = new Vector3(0f, angleToTorque * RBTorqueMultiplier * speedWeight, 0f);
+        RBDogForce.relativeTorque = new Vector3(0f, angleToTorque * RBTorqueMultiplier * torqueWeight, 0f);
     }
 
     private float agentRadius = 2f; 

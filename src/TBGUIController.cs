@@ -135,7 +135,7 @@ public class TBGUIController : MonoBehaviour
 	private float[] frames = new float[5];
 	private int framesAmount = 0;
 	private int framesIndex = 0;
-	private float prevAvgFramerate = 0;
+	private float prevAvgFrameTime = 0;
 
 	void Start()
 	{
@@ -382,22 +382,22 @@ public class TBGUIController : MonoBehaviour
 				this.framesIndex = 0;
 			}
 
-			float avgFramerate = 0f;
+			float avgFrameTime = 0f;
 			for (int i = 0; i < this.framesAmount; ++i) {
-				avgFramerate += this.frames[i];
+				avgFrameTime += this.frames[i];
 			}
-			avgFramerate = avgFramerate / this.framesAmount;
+			avgFrameTime = avgFrameTime / this.framesAmount;
 			
 			// Then check to see if it's stabilized
 			if (this.framesAmount == 5) {
 				if (Time.timeSinceLevelLoad > 3f || ((Time.deltaTime < 0.1f) &&
-                 (TBUtilities.ApproxEqual(this.prevAvgFramerate, avgFramerate, 0.01f))))
+                 (TBUtilities.ApproxEqual(this.prevAvgFrameTime, avgFrameTime, 0.01f))))
 					displayState = DisplayState.Entering;
 
 
 			}
 
-			this.prevAvgFramerate = avgFramerate;
+			this.prevAvgFrameTime = avgFrameTime;
 		}
 
 		UpdateFadeBackdrop();
@@ -533,10 +533,10 @@ public class TBGUIController : MonoBehaviour
 				isScrolling = shelfScrollable.OnScroll(curTouch);
 				if (isScrolling) {
 					if (curShelfItem == null) {
-						foreach(TBShelfItem someoneItem in shelfScrollable.items) {
-							Vector3 screenPos = camera.WorldToScreenPoint(someoneItem.MyTransform.position);
-							if((curTouch.position - screenPos).sqrMagnitude <= someoneItem.onScreenRadiusSqr) {
-								curShelfItem = someoneItem;
+						foreach(TBShelfItem shelfItem in shelfScrollable.items) {
+							Vector3 screenPos = camera.WorldToScreenPoint(shelfItem.MyTransform.position);
+							if((curTouch.position - screenPos).sqrMagnitude <= shelfItem.onScreenRadiusSqr) {
+								curShelfItem = shelfItem;
 								itemPickStartTime = Time.time;
 								itemPickStartPos = curTouch.position;
 								bMovedFingerTooMuch = false;
@@ -596,10 +596,10 @@ public class TBGUIController : MonoBehaviour
 			if (touchCount < 2 && currentTBD != null && TBEditor.deleteMode && !bDeleteCountDown) {
 				if(curTouch.phase == TouchPhase.Ended || curTouch.phase == TouchPhase.Canceled) {
 					
-					TBDraggable temporarily = currentTBD;
+					TBDraggable previousDraggable = currentTBD;
 					currentTBD = null; // Needs to stop dragging so we can check for delete stuff
 					TrySetDraggingObject(ref curTouch);
-					if(currentTBD == temporarily) {
+					if(currentTBD == previousDraggable) {
 						currentTBD.DestroyClean(true);
 					}
 					currentTBD = null;
@@ -700,15 +700,15 @@ public class TBGUIController : MonoBehaviour
 		TBDraggable draggable = TBEditor.draggingObject;
 		if (draggable && draggable.GetType() == typeof(TBDraggable))
 		{
-			TBDraggable draggableObject = ((TBDraggable)draggable);
+			TBDraggable draggableObject = draggable;
 			Rigidbody connectedRigidbody = draggableObject.dragSpring.connectedBody;
 			draggableObject.dragSpring.connectedBody = null; // need this to stop the spring from influencing the object while we're manipulating it
 			draggableObject.rigidbody.isKinematic = true; // Can't manipulate physics objects like this
 			
-			Transform transform = draggableObject.transform;
-			Vector3 eulerAngles = transform.localEulerAngles;
+			Transform draggedTransform = draggableObject.transform;
+			Vector3 eulerAngles = draggedTransform.localEulerAngles;
 			eulerAngles.y -= gesture.DeltaRotation * twistMultiplier;
-			transform.localEulerAngles = eulerAngles;
+			draggedTransform.localEulerAngles = eulerAngles;
 
 			// We need to update this, since collider extends beyond renderer now.
 			draggableObject.UpdateRendererOffset();
@@ -1019,27 +1019,25 @@ public class TBGUIController : MonoBehaviour
 	
 	public Vector3 ClampMousePositionWithinScreenBoundaries(Vector3 position, float borderFraction)
 	{
-		float horizBorder = Camera.mainCamera.pixelHeight * borderFraction;
+		float border = Camera.mainCamera.pixelHeight * borderFraction;
 		Vector3 clampedPosition = position;
-		clampedPosition.x = Mathf.Clamp(clampedPosition.x, horizBorder, Camera.mainCamera.pixelWidth - horizBorder);
-		clampedPosition.y = Mathf.Clamp(clampedPosition.y, horizBorder, Camera.mainCamera.pixelHeight - horizBorder);
+		clampedPosition.x = Mathf.Clamp(clampedPosition.x, border, Camera.mainCamera.pixelWidth - border);
+		clampedPosition.y = Mathf.Clamp(clampedPosition.y, border, Camera.mainCamera.pixelHeight - border);
 		return clampedPosition;
 	}
 	
 	public Vector3 ClampMousePositionWithinUsableScreenBoundaries(Vector3 position, float borderFraction)
 	{
-		float horizBorder = Camera.mainCamera.pixelHeight * borderFraction;
+		float border = Camera.mainCamera.pixelHeight * borderFraction;
 		Vector3 clampedPosition = position;
-		clampedPosition.x = Mathf.Clamp(clampedPosition.x, horizBorder, Camera.mainCamera.pixelWidth - horizBorder);
+		clampedPosition.x = Mathf.Clamp(clampedPosition.x, border, Camera.mainCamera.pixelWidth - border);
 		if (menuShowing)
 		{
-			float maxHeight = shelfDragLimitOffset;
-			
-			clampedPosition.y = Mathf.Clamp(clampedPosition.y, maxHeight, Camera.mainCamera.pixelHeight - horizBorder);
+			clampedPosition.y = Mathf.Clamp(clampedPosition.y, shelfDragLimitOffset, Camera.mainCamera.pixelHeight - border);
 		}
 		else
 		{
-			clampedPosition.y = Mathf.Clamp(clampedPosition.y, horizBorder, Camera.mainCamera.pixelHeight - horizBorder);
+			clampedPosition.y = Mathf.Clamp(clampedPosition.y, border, Camera.mainCamera.pixelHeight - border);
 		}
 		return clampedPosition;
 	}

@@ -21,7 +21,7 @@ public class TBGUIScrollable : TBGUIElement {
 	int movesAmount;
 	int movesIndex;
 	
-	float magicNumber = 2.35f;
+	float itemRadiusMarginFactor = 2.35f;
 
 	AudioSource MyAudio;
 
@@ -41,7 +41,7 @@ public class TBGUIScrollable : TBGUIElement {
 		// max, so y must not exceed x.
 		ScrollLimits.x = ScrollableItemsBase.position.x;
 		ScrollLimits.y = ScrollableItemsBase.position.x + 
-			(- shelfSetup.xInterval*(prefabAmount - 1) + (screenWidthWorld - shelfSetup.itemRadius*magicNumber));		
+			(- shelfSetup.xInterval*(prefabAmount - 1) + (screenWidthWorld - shelfSetup.itemRadius*itemRadiusMarginFactor));		
 		
 		MyAudio = audio;
 	}

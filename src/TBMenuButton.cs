@@ -18,7 +18,7 @@ public class TBMenuButton : MonoBehaviour {
 	private float scaleChangeTime;
 	
 	private bool wantsDeactivationAfterDisappearing;
-	private float curRotate;
+	private float rotateSpeed;
 	
 	void Awake(){
 		standardScale = transform.localScale;
@@ -37,8 +37,8 @@ public class TBMenuButton : MonoBehaviour {
 				transform.localScale = Vector3.Lerp(startScale, targetScale, fraction);
 				
 				if(rotateNow){
-					curRotate += 8000 * Time.deltaTime;					
-					transform.Rotate(Vector3.up, Time.deltaTime * curRotate);
+					rotateSpeed += 8000 * Time.deltaTime;					
+					transform.Rotate(Vector3.up, Time.deltaTime * rotateSpeed);
 				}				
 			} else {
 				transform.localScale = targetScale;			
@@ -80,7 +80,7 @@ public class TBMenuButton : MonoBehaviour {
 		if (rotateNow)
 		{
 			scaleChangeDuration = 0.35f;
-			curRotate = 0.0f;		
+			rotateSpeed = 0.0f;		
 		}
 		else
 		{

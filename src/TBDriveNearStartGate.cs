@@ -22,7 +22,7 @@ public class TBDriveNearStartGate : MonoBehaviour
 			return;
 		}
 		
-		// confirm started from valid side.
+		// confirm valid rotation.
 		Vector3 gateRot = gameObject.transform.rotation.eulerAngles;
 		if (gateRot.x > 180) gateRot.x -= 360;
 		if (gateRot.z > 180) gateRot.z -= 360;

@@ -9,8 +9,8 @@ public class TBLookAtParicleEffect : MonoBehaviour {
 		float distance = Vector3.Distance(this.transform.position, MeldaToSettings.ActiveCar().transform.position);
 		if(distance < MaxDistance)
 		{
-			Vector3 _parct = new Vector3(MeldaToSettings.ActiveCar().transform.position.x,MeldaToSettings.ActiveCar().transform.position.y + 6.0f, MeldaToSettings.ActiveCar().transform.position.z);
-			transform.LookAt(_parct);
+			Vector3 lookTarget = new Vector3(MeldaToSettings.ActiveCar().transform.position.x,MeldaToSettings.ActiveCar().transform.position.y + 6.0f, MeldaToSettings.ActiveCar().transform.position.z);
+			transform.LookAt(lookTarget);
 		}
 	}
 }

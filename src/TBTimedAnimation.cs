@@ -10,7 +10,7 @@ public class TBTimedAnimation : TBObjectBehaviour {
     private string deactivateAnimationName = string.Empty;
 
     bool isActive = false;
-    float currentTime = 0f;
+    float phaseStartTime = 0f;
     bool waiting = true;
     string currentAnimation = "no";
 
@@ -39,7 +39,7 @@ public class TBTimedAnimation : TBObjectBehaviour {
             Debug.Log("TBAnimationController: no deactivate animation set");
         }
 
-        currentTime = Time.time;
+        phaseStartTime = Time.time;
         currentAnimation = "no";
 	}
 	
@@ -49,14 +49,14 @@ public class TBTimedAnimation : TBObjectBehaviour {
         {
             if (currentAnimation == activateAnimationName) {
                 currentAnimation = "no";
-                currentTime = Time.time;
+                phaseStartTime = Time.time;
                 isActive = true;
                 waiting = true;
             }
 
             else if (currentAnimation == deactivateAnimationName) {
                 currentAnimation = "no";
-                currentTime = Time.time;
+                phaseStartTime = Time.time;
                 isActive = false;
                 waiting = true;
             }
@@ -64,13 +64,13 @@ public class TBTimedAnimation : TBObjectBehaviour {
 
         else if (waiting)
         {
-            if (isActive && Time.time > currentTime + activeTime)
+            if (isActive && Time.time > phaseStartTime + activeTime)
             {
                 animation.Play(deactivateAnimationName);
                 currentAnimation = deactivateAnimationName;
                 waiting = false;
             }
-            else if (!isActive && Time.time > currentTime + inactiveTime)
+            else if (!isActive && Time.time > phaseStartTime + inactiveTime)
             {
                 animation.Play(activateAnimationName);
                 currentAnimation = activateAnimationName;

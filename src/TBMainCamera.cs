@@ -230,21 +230,21 @@ public class TBMainCamera : MonoBehaviour {
     // Fixed Update: used for moving objects
     void FixedUpdate () {
 
-        Vector3 gap = gameObject.transform.position;
+        Vector3 startPosition = gameObject.transform.position;
         float timeStep = Time.fixedDeltaTime;
-        float lerpIterator = (timeStep*smoothing);
+        float baseLerpFactor = (timeStep*smoothing);
 
         if(TBEditor.isEditing) {
-            t = lerpIterator;
+            t = baseLerpFactor;
         }
         else {
             Vector3 v = follow.rigidbody.velocity;
             
             if(v.magnitude > 5.0f) {
-                t = Mathf.Min(t + timeStep*smoothing*0.01f, lerpIterator);
+                t = Mathf.Min(t + timeStep*smoothing*0.01f, baseLerpFactor);
             }
             else {
-                t = Mathf.Max(lerpIterator*0.15f, t - timeStep*smoothing*0.05f);
+                t = Mathf.Max(baseLerpFactor*0.15f, t - timeStep*smoothing*0.05f);
             }
         }
 
@@ -271,22 +271,22 @@ public class TBMainCamera : MonoBehaviour {
             float angularVelocityMagnitude = follow.rigidbody.angularVelocity.magnitude/4.0f;
             float maxVelocityAngularVelocity = Mathf.Max(velocityMagnitude, angularVelocityMagnitude);
 
-            Quaternion tempy;
+            Quaternion targetRotation;
             if(!isCarInReverse) {
                 if(follow.rigidbody.velocity.magnitude > (0.01)) {
-                    Quaternion x = Quaternion.LookRotation(follow.rigidbody.velocity);
-                    tempy = Quaternion.Slerp(carDirection, x,maxVelocityAngularVelocity);
+                    Quaternion velocityRotation = Quaternion.LookRotation(follow.rigidbody.velocity);
+                    targetRotation = Quaternion.Slerp(carDirection, velocityRotation,maxVelocityAngularVelocity);
                 }
                 else {
-                    tempy = carDirection;
+                    targetRotation = carDirection;
                 }
             }
             else {
-                tempy = carDirection;
+                targetRotation = carDirection;
             }
             Vector3 cameraDirection = Vector3.Lerp(
                 oldCameraDirection, 
-                tempy* Vector3.forward, 
+                targetRotation* Vector3.forward, 
                 t
             );
 
@@ -297,10 +297,10 @@ public class TBMainCamera : MonoBehaviour {
             newCameraPosition.y = currentCameraSettings.offset.y;
             Quaternion newQ = Quaternion.LookRotation(cameraDirection);
             
-            Vector3 iidds = newQ.eulerAngles;
-            iidds.x = cameraAngle;
-            iidds.z = 0;
-            newQ = Quaternion.Euler(iidds);
+            Vector3 eulerAngles = newQ.eulerAngles;
+            eulerAngles.x = cameraAngle;
+            eulerAngles.z = 0;
+            newQ = Quaternion.Euler(eulerAngles);
             gameObject.transform.position = newCameraPosition;
             gameObject.transform.rotation = newQ;
             oldCameraDirection = cameraDirection;
@@ -342,38 +342,36 @@ public class TBMainCamera : MonoBehaviour {
                 gameObject.transform.rotation = currentCameraSettings.rotation;
             }
             else {
-                gameObject.transform.position = Vector3.Lerp(gap, newCameraPosition, t);
+                gameObject.transform.position = Vector3.Lerp(startPosition, newCameraPosition, t);
                 gameObject.transform.rotation = Quaternion.Lerp(gameObject.transform.rotation, currentCameraSettings.rotation, t);
             }
 
             // adjusting clipping planes
-            float car_d = 1000.0f;
+            float groundPointDistance = 1000.0f;
             float cut_off_distance = 150.0f;
-            Ray des = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F,1,0));
-            Ray dse = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F,0,0));
+            Ray topRay = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F,1,0));
+            Ray bottomRay = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F,0,0));
             LayerMask maskActualGround = (1 << 15);
             LayerMask maskVisibleGround = (1 << 8);
-            RaycastHit[] rayImage = Physics.RaycastAll(des,1000,maskVisibleGround);
-            RaycastHit[] rayActualImage = Physics.RaycastAll(dse,1000,maskActualGround);
+            RaycastHit[] visibleGroundHits = Physics.RaycastAll(topRay,1000,maskVisibleGround);
+            RaycastHit[] actualGroundHits = Physics.RaycastAll(bottomRay,1000,maskActualGround);
             float depthDistance;
             float heightDistance;
-            if(rayImage.Length > 0) {
-                RaycastHit rhit = rayImage[0];
-                float tempz = this.gameObject.transform.position.y;
+            if(visibleGroundHits.Length > 0) {
+                RaycastHit rhit = visibleGroundHits[0];
                 depthDistance = rhit.point.z - this.gameObject.transform.position.z;
-                heightDistance = tempz;
-                car_d = NearestVisibleGroundPointDistance();
+                heightDistance = this.gameObject.transform.position.y;
+                groundPointDistance = NearestVisibleGroundPointDistance();
             }
-            else if(rayActualImage.Length > 0) {
-                RaycastHit rhit = rayActualImage[0];
-                float tempz = this.gameObject.transform.position.y - rhit.point.y;
+            else if(actualGroundHits.Length > 0) {
+                RaycastHit rhit = actualGroundHits[0];
                 depthDistance = lefttEdgeMarker.transform.position.z - this.gameObject.transform.position.z;
-                heightDistance = tempz;
+                heightDistance = this.gameObject.transform.position.y - rhit.point.y;
             }
             else {
                 depthDistance = lefttEdgeMarker.transform.position.z - this.gameObject.transform.position.z;
                 heightDistance = this.gameObject.transform.position.y;
-                car_d = NearestVisibleGroundPointDistance();
+                groundPointDistance = NearestVisibleGroundPointDistance();
             }
 
             float z_dist = Vector3.Distance(gameObject.transform.position, follow.transform.position) - 10;
@@ -388,10 +386,10 @@ public class TBMainCamera : MonoBehaviour {
             {
                 z_dist2 = Mathf.Min(z_dist2,80.0f);
             }
-            gameObject.camera.near = Mathf.Min(z_dist2,car_d);
+            gameObject.camera.near = Mathf.Min(z_dist2,groundPointDistance);
         }
 
-        Camera camera = ((Component)transform).gameObject.camera;
+        Camera camera = transform.gameObject.camera;
         if (camera.fieldOfView != currentCameraSettings.fieldOfView) {
             if(firstFrame) {
                 camera.fieldOfView = currentCameraSettings.fieldOfView;
@@ -410,24 +408,23 @@ public class TBMainCamera : MonoBehaviour {
 
         LayerMask maskVisibleGround = (1 << 8);
 
-        Ray ererayer = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F, 0,0));
+        Ray bottomRay = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F, 0,0));
 
-		RaycastHit[] rayIerer = Physics.RaycastAll(ererayer,1000,maskVisibleGround);
-        if(rayIerer.Length > 0) {
-            RaycastHit rhit = rayIerer[0];
-			float distance = Vector3.Distance(gameObject.transform.position, rhit.point);
-			return distance;
+		RaycastHit[] groundHits = Physics.RaycastAll(bottomRay,1000,maskVisibleGround);
+        if(groundHits.Length > 0) {
+            RaycastHit rhit = groundHits[0];
+			return Vector3.Distance(gameObject.transform.position, rhit.point);
         }
         return 1000.0f;
     }
 
     void OnDrawGizmos() {
 
-        Ray ererayer = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F, 1,0));
-        Ray ereraye1 = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F, 0,0));
-        Debug.DrawRay(ererayer.origin,ererayer.direction*500,Color.red);
-        Debug.DrawRay(ereraye1.origin,ereraye1.direction*500,Color.black);
-        Debug.DrawLine(ererayer.origin,ereraye1.origin,Color.black);
+        Ray topRay = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F, 1,0));
+        Ray bottomRay = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F, 0,0));
+        Debug.DrawRay(topRay.origin,topRay.direction*500,Color.red);
+        Debug.DrawRay(bottomRay.origin,bottomRay.direction*500,Color.black);
+        Debug.DrawLine(topRay.origin,bottomRay.origin,Color.black);
     }
 
 

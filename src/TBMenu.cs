@@ -72,8 +72,8 @@ public class TBMenu : MonoBehaviour {
 	void Start () {
 		Shader.SetGlobalFloat("_SHADOW_ALPHA",1.0f);
 		
-		worldSign = GameObject.Find("worldSign") as GameObject;
-		editorSign = GameObject.Find("editorSign") as GameObject;
+		worldSign = GameObject.Find("worldSign");
+		editorSign = GameObject.Find("editorSign");
 		
 		worldSign.animation.Play("OffScreen");
 		editorSign.animation.Play("OffScreen");
@@ -124,7 +124,7 @@ public class TBMenu : MonoBehaviour {
 		if (!MeldaToSettings.bHasLoadedAssets) {			
 			StartCoroutine("LoadResources");
 		} else {
-			StartStuff();
+			FinishStart();
 		}
 	}
 	
@@ -182,11 +182,11 @@ public class TBMenu : MonoBehaviour {
 		UpdateDisplay();
 	}
 	
-	private void SetAppearanceState(GameObject go, bool yn) {
+	private void SetAppearanceState(GameObject go, bool visible) {
 		if (go != null) {
 			TBMenuButton mb = go.GetComponent<TBMenuButton>();
 			if (mb != null) {
-				if (yn) {
+				if (visible) {
 					if (!go.activeInHierarchy) {
 						go.SetActive(true);
 						mb.AnimateAppear();
@@ -285,7 +285,7 @@ public class TBMenu : MonoBehaviour {
 	}
 	
 	// helper that finalizes start
-	private void StartStuff() {
+	private void FinishStart() {
 		if (!MeldaToSettings.introDone) ShowTelvelixNews();
 		
 		if (displayState != DisplayState.SceneSelection) SetDisplayState(DisplayState.PlayButton, 0f);
@@ -474,9 +474,9 @@ public class TBMenu : MonoBehaviour {
 		} else {
 			backdropMatAlpha = Mathf.Clamp01(backdropMatAlpha - Time.deltaTime/fadeTime);
 		}
-		Color tmp = new Color(1,1,1,1);
-		tmp.a = backdropMatAlpha;
-		backdropMat.color = tmp;
+		Color backdropColor = new Color(1,1,1,1);
+		backdropColor.a = backdropMatAlpha;
+		backdropMat.color = backdropColor;
 		if (backdropMatAlpha == 0f) {
 			whiteBackdrop.SetActive(false);
 		}
@@ -498,9 +498,9 @@ public class TBMenu : MonoBehaviour {
 			}
 			if (Input.GetMouseButtonDown(0)) {
 				RaycastHit hit;
-				Ray ray = base.camera.ScreenPointToRay(Input.mousePosition);
-				Ray ray2 = worldCamera.ScreenPointToRay(Input.mousePosition);
-				if (Physics.Raycast(ray,out hit, 100f)) {
+				Ray guiRay = base.camera.ScreenPointToRay(Input.mousePosition);
+				Ray worldRay = worldCamera.ScreenPointToRay(Input.mousePosition);
+				if (Physics.Raycast(guiRay,out hit, 100f)) {
 					if ((displayState == DisplayState.PlayButton) && (hit.collider.gameObject == startButton) && ParentalLock.visible == false) {
 						SetMouseDownObject(hit.collider.gameObject);
 					} else if ((displayState == DisplayState.CharacterSelection) && (hit.collider.gameObject == backToIntroButton)) {
@@ -508,7 +508,7 @@ public class TBMenu : MonoBehaviour {
 					} else if ((displayState == DisplayState.SceneSelection) && (hit.collider.gameObject == backToCharacterSelectionButton)) {
 						SetMouseDownObject(hit.collider.gameObject);
 					} 
-				} else if (Physics.Raycast(ray2, out hit, 100f)) {
+				} else if (Physics.Raycast(worldRay, out hit, 100f)) {
 					if ((displayState == DisplayState.CharacterSelection) && (hit.collider.gameObject == char1Button)) {
 						SelectBoy(hit);
 #pragma warning disable 162
@@ -524,9 +524,9 @@ public class TBMenu : MonoBehaviour {
 				}
 			} else if (Input.GetMouseButtonUp(0)) {
 				RaycastHit hit;
-				Ray ray = base.camera.ScreenPointToRay(Input.mousePosition);
-				Ray ray2 = worldCamera.ScreenPointToRay(Input.mousePosition);
-				if (Physics.Raycast(ray,out hit, 100f)) {
+				Ray guiRay = base.camera.ScreenPointToRay(Input.mousePosition);
+				Ray worldRay = worldCamera.ScreenPointToRay(Input.mousePosition);
+				if (Physics.Raycast(guiRay,out hit, 100f)) {
 					if ((displayState == DisplayState.PlayButton) && (hit.collider.gameObject == startButton) && (hit.collider.gameObject == mouseDownObject)) {
 						base.audio.PlayOneShot(hit.collider.gameObject.audio.clip);
 						MeldaToSettings.introDone = true;
@@ -538,7 +538,7 @@ public class TBMenu : MonoBehaviour {
 						base.audio.PlayOneShot(hit.collider.gameObject.audio.clip);
 						SetDisplayState(DisplayState.CharacterSelection, 2f);
 					} 
-				} else if (Physics.Raycast(ray2, out hit, 100f)) {
+				} else if (Physics.Raycast(worldRay, out hit, 100f)) {
 					if ((displayState == DisplayState.CharacterSelection) && (hit.collider.gameObject == char1Button) && (hit.collider.gameObject == mouseDownObject)) {
 						// already selected
 					} else if ((displayState == DisplayState.CharacterSelection) && (hit.collider.gameObject == char2Button) && (hit.collider.gameObject == mouseDownObject)) {
@@ -602,16 +602,16 @@ public class TBMenu : MonoBehaviour {
 		StartCoroutine(LoadLevel("Editor", editorSign.animation["Select"].length));
 	}
 	
-	private IEnumerator LoadLevel(string name, float waitTime) {
+	private IEnumerator LoadLevel(string levelName, float waitTime) {
 		if (MeldaToSettings.musicPlayer != null) {
 			MeldaToSettings.musicPlayer.setIntroMode(false);
 		}
-		TelvelixGrowTool.Facade.TrackEvent("Scene Loaded", new Dictionary<string, object>{{ "sceneName", name }, { "chosenPlayer", MeldaToSettings.chosenPlayerObjectName }}, true);
+		TelvelixGrowTool.Facade.TrackEvent("Scene Loaded", new Dictionary<string, object>{{ "sceneName", levelName }, { "chosenPlayer", MeldaToSettings.chosenPlayerObjectName }}, true);
 		yield return new WaitForSeconds(waitTime - 0.35f);
 		whiteBackdrop.SetActive(true);
 		fadeTime = standardFadeTime;
 		yield return new WaitForSeconds(0.35f);
-		Application.LoadLevel(name);
+		Application.LoadLevel(levelName);
 	}
 	
 	void OnDestroy() {
@@ -636,7 +636,7 @@ public class TBMenu : MonoBehaviour {
 	}
 	
 	IEnumerator LoadResources() {
-		StartStuff();
+		FinishStart();
 		MeldaToSettings.bHasLoadedAssets = true;
 		yield return null;
 	}

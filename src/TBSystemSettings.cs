@@ -49,11 +49,11 @@ public class TBSystemSettings : MonoBehaviour
 	private bool saveAllowAATesting 		= false;
 	private bool saveAllowDeviceLevelTesting= false;
 
-	private float highestAverageFramerate = -1.0f;
+	private float highestAverageDeltaTime = -1.0f;
 
 	private bool visitedLevel = false;
 
-	private float[] capturedSmoothFramerates = new float[20];
+	private float[] capturedSmoothDeltaTimes = new float[20];
 	private int capturedFrames = 0;
 
 	private static bool	killAtFirstMinimizeHax = true;
@@ -71,7 +71,7 @@ public class TBSystemSettings : MonoBehaviour
 		currentSystemSettings = this;
 
 		int forcedDeviceLevel = PlayerPrefs.GetInt("forcedDeviceLevel", -1);
-		forceAA = PlayerPrefs.GetInt("force_aa", 0) == 1 ? true : false;
+		forceAA = PlayerPrefs.GetInt("force_aa", 0) == 1;
 
 		// Check facade for possible display of web view, in which case we disable the auto shutdown of the static app at quit
 		Facade.OnWebViewWillAppear += FacadeOnOnWebViewWillAppear;
@@ -252,19 +252,19 @@ public class TBSystemSettings : MonoBehaviour
 
 		if (allowAATesting)
 		{
-			capturedSmoothFramerates[capturedFrames] = Time.smoothDeltaTime;
+			capturedSmoothDeltaTimes[capturedFrames] = Time.smoothDeltaTime;
 			++capturedFrames;
-			if (capturedFrames == capturedSmoothFramerates.Length)
+			if (capturedFrames == capturedSmoothDeltaTimes.Length)
 			{
-				float smoothFramerateAverage = 0.0f;
-				for (int i = 0; i < capturedSmoothFramerates.Length; ++i)
+				float averageDeltaTime = 0.0f;
+				for (int i = 0; i < capturedSmoothDeltaTimes.Length; ++i)
 				{
-					smoothFramerateAverage += capturedSmoothFramerates[i];
+					averageDeltaTime += capturedSmoothDeltaTimes[i];
 				}
-				smoothFramerateAverage /= capturedFrames;
-				if (smoothFramerateAverage > highestAverageFramerate)
+				averageDeltaTime /= capturedFrames;
+				if (averageDeltaTime > highestAverageDeltaTime)
 				{
-					highestAverageFramerate = smoothFramerateAverage;
+					highestAverageDeltaTime = averageDeltaTime;
 				}
 				capturedFrames = 0;
 			}
@@ -274,7 +274,7 @@ public class TBSystemSettings : MonoBehaviour
 			&& Application.loadedLevel == menuLevelIndex
 			&& ShouldTestAA
 			&& DeviceLevel == Device_Performance.Medium
-			&& highestAverageFramerate > 0.0222f)
+			&& highestAverageDeltaTime > 0.0222f)
 		{
 			ShouldTestAA = false;
 			Debug.Log("no AA for you: " + Time.smoothDeltaTime);
@@ -284,14 +284,14 @@ public class TBSystemSettings : MonoBehaviour
 		{
 			if (ShouldTestAA)
 			{
-				if (allowAATesting && highestAverageFramerate > 0.040f)
+				if (allowAATesting && highestAverageDeltaTime > 0.040f)
 				{
 					// Failed AA test regardless of device level
 					PlayerPrefs.SetInt("AAconsiderationLevel", 0);
 					dontUseAA = true;
 				}
 			}
-			else if (allowDeviceLevelTesting && changedDeviceLevelTime < Time.time && (int)DeviceLevel > (int)Device_Performance.Crap && highestAverageFramerate > 0.0666f)
+			else if (allowDeviceLevelTesting && changedDeviceLevelTime < Time.time && DeviceLevel > Device_Performance.Crap && highestAverageDeltaTime > 0.0666f)
 			{
 				DeviceLevel = (Device_Performance)Mathf.Max((int)Device_Performance.Crap, (int)DeviceLevel - 1);
 				changedDeviceLevelTime = Time.time + 10.0f;

@@ -37,13 +37,13 @@ public class MeldaToSettings : MonoBehaviour {
 		// The static music player is reused when one already exists, otherwise found by name or
 		// loaded from Resources.
 		if (musicPlayer == null) {
-			GameObject g = GameObject.Find("MusicEngine8Bars");
-			if (g) {
-				musicPlayer = g.GetComponent<MusicPlayer8bars>();
+			GameObject musicEngine = GameObject.Find("MusicEngine8Bars");
+			if (musicEngine) {
+				musicPlayer = musicEngine.GetComponent<MusicPlayer8bars>();
 			}
 			else {
-				g = Instantiate(Resources.Load("MusicEngine8Bars")) as GameObject;
-				musicPlayer = g.GetComponent<MusicPlayer8bars>();
+				musicEngine = Instantiate(Resources.Load("MusicEngine8Bars")) as GameObject;
+				musicPlayer = musicEngine.GetComponent<MusicPlayer8bars>();
 			}
 		}
 		

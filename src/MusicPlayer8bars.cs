@@ -91,11 +91,11 @@ public class MusicPlayer8bars : MonoBehaviour
 	/// </summary>
 	private void MusicSettingCheck()
 	{
-		bool b = (PlayerPrefs.GetInt("music_enabled",1) > 0);
+		bool musicEnabled = (PlayerPrefs.GetInt("music_enabled",1) > 0);
 		
-		if (b != musicIsActive)
+		if (musicEnabled != musicIsActive)
 		{
-			musicIsActive = b;
+			musicIsActive = musicEnabled;
 			if (musicIsActive) 
 			{
 				as1.velocityUpdateMode = AudioVelocityUpdateMode.Fixed;
@@ -149,7 +149,7 @@ public class MusicPlayer8bars : MonoBehaviour
 	{
 		// Read before anything changes, so the forced transitions below follow the clip that just
 		// played.
-		string name = currentAs.clip.name;
+		string currentClipName = currentAs.clip.name;
 		// Refill the pool when it runs dry, minus the last random pick, so no loop plays twice in
 		// a row across a refill.
 		if (availableLoops.Count == 0)
@@ -185,22 +185,22 @@ public class MusicPlayer8bars : MonoBehaviour
 		}
 
 		// hard-coded transisions to make song end properly
-		if (name == "loop_06")
+		if (currentClipName == "loop_06")
 		{
 			return loop7;		// loop7 is also named "loop_06_end", and is the same file as "loop_10_start"
 		}	
 
-		if (name == "loop_10")
+		if (currentClipName == "loop_10")
 		{
 			return loop11;		// loop11 is also named "loop_10_end", and is the same file as "loop_11_start"
 		}	
 
-		if (name == "loop_13")
+		if (currentClipName == "loop_13")
 		{
 			return loop14;		// loop14 is named "loop_13_end"
 		}	
 
-		if (name == "loop_12")
+		if (currentClipName == "loop_12")
 		{
 			return loop4;		// loop4 is named "loop_13_start"
 		}	
@@ -214,9 +214,9 @@ public class MusicPlayer8bars : MonoBehaviour
 		return returnValue;
 	}
 
-	public void setIntroMode(bool b)
+	public void setIntroMode(bool active)
 	{
-		introModeIsActive = b;
+		introModeIsActive = active;
 	}
 	
 	#region special music for flight mode and boost mode

@@ -25,7 +25,7 @@ public class TBCarExternalInputTouch : CarExternalInput
 	private float resetTime = 2f;
 	
 	public Animation carEngine;
-	private float carBack;
+	private float reverseZoneHeight;
 
 	private float motionlessThreshold = 1.0f;
 	
@@ -43,7 +43,7 @@ public class TBCarExternalInputTouch : CarExternalInput
 		MyTransform = transform;
 		
 		// The reverse zone is the bottom 12% of the screen height.
-		carBack = Screen.height*0.12f;
+		reverseZoneHeight = Screen.height*0.12f;
 		
 		carEngine["carenginge"].speed = 0;
 		carEngine.Play();
@@ -109,9 +109,9 @@ public class TBCarExternalInputTouch : CarExternalInput
 		Vector3 bRayDir = Quaternion.AngleAxis(TOUCHES_FORWARD_ANGLE,Vector3.back)*new Vector3(0,1,0);
 		Debug.DrawRay(origin,bRayDir,Color.red,0,false);
 		
-		Vector3 leftStart = new Vector3(0,carBack,0.1f);
+		Vector3 leftStart = new Vector3(0,reverseZoneHeight,0.1f);
 		leftStart = Camera.main.ScreenToWorldPoint(leftStart);
-		Vector3 rightStart = new Vector3(Screen.width,carBack,0.1f);
+		Vector3 rightStart = new Vector3(Screen.width,reverseZoneHeight,0.1f);
 		rightStart = Camera.main.ScreenToWorldPoint(rightStart);
 		
 		Debug.DrawLine(leftStart,rightStart,Color.red,0,false);
@@ -126,21 +126,21 @@ public class TBCarExternalInputTouch : CarExternalInput
 			m_CarControl.gearInput = 1;
 			m_CarControl.brakeInput = 0;
 			
-			Vector2 carPos = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+			Vector2 touchPos = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 			Vector2 origin = new Vector2(Screen.width * 0.5f, Screen.height * 0.25f);			
 			
 			// Steering
-			float moveHorizontal = carPos.x - origin.x;
+			float moveHorizontal = touchPos.x - origin.x;
 			moveHorizontal /= (Screen.width * 0.4f);
 			// Equals the square of the normalised offset, which drops the sign, so the sign is
 			// restored below. An offset of half of 40% of the width gives 0.25.
 			moveHorizontal = Mathf.Pow(moveHorizontal * 0.5f,2)*4;
-			if (carPos.x < origin.x)
+			if (touchPos.x < origin.x)
 				moveHorizontal *= -1;
 			
 			// DETECT DIRECTION
 			// calculate angle
-			float targetAngle = Mathf.Atan2(origin.y - carPos.y, origin.x - carPos.x);
+			float targetAngle = Mathf.Atan2(origin.y - touchPos.y, origin.x - touchPos.x);
 			// invert
 			targetAngle = -targetAngle;
 			// rotate to 0 -> 360
@@ -148,10 +148,10 @@ public class TBCarExternalInputTouch : CarExternalInput
 			if (targetAngle > Mathf.PI * 2)
 				targetAngle -= Mathf.PI * 2;
 			// back to degrees
-			targetAngle *= 57.29578f;
+			targetAngle *= Mathf.Rad2Deg;
 			
 			driveDirection = 1;
-			if (carPos.y < carBack)
+			if (touchPos.y < reverseZoneHeight)
 			{
 				driveDirection = -1;
 				// In the reverse zone steering is multiplied by 8 before the 0.8 clamp.
@@ -160,16 +160,16 @@ public class TBCarExternalInputTouch : CarExternalInput
 			
 			steerValue = Mathf.Clamp(moveHorizontal, -0.8f, 0.8f);
 
-			float rigidDir = Vector3.Dot(this.rigidbody.velocity, MyTransform.forward);
+			float forwardSpeed = Vector3.Dot(this.rigidbody.velocity, MyTransform.forward);
 			
 			// Near-zero forward speed simply drives. Moving against the wanted direction brakes
 			// first.
-			if (-0.01 < rigidDir && rigidDir < .01 )
+			if (-0.01 < forwardSpeed && forwardSpeed < .01 )
 			{
 				motorInput = driveDirection* 1.2f;
 				m_CarControl.brakeInput = this.brakeInput = 0f;
 			}
-			else if ((driveDirection > 0 && rigidDir < 0) || (driveDirection < 0 && rigidDir > 0))
+			else if ((driveDirection > 0 && forwardSpeed < 0) || (driveDirection < 0 && forwardSpeed > 0))
 			{
 				this.brakeInput = 1f;
 				m_CarControl.motorInput = this.motorInput = 0f;
@@ -197,8 +197,8 @@ public class TBCarExternalInputTouch : CarExternalInput
 	{
 		float maxSpeed = 5.0f;
 		
-		float rigidDir = Vector3.Dot(this.rigidbody.velocity, MyTransform.forward);
-		carEngine["carenginge"].speed = rigidDir/maxSpeed;
+		float forwardSpeed = Vector3.Dot(this.rigidbody.velocity, MyTransform.forward);
+		carEngine["carenginge"].speed = forwardSpeed/maxSpeed;
 		
 	}
 	
@@ -216,10 +216,10 @@ public class TBCarExternalInputTouch : CarExternalInput
 			Ray ray = Camera.mainCamera.ScreenPointToRay(Input.mousePosition);
 
 			// We raycast along the layer "Ground" to find the touch point
-			LayerMask topLayerMask = 1 << (int)TBConstants.Layers.Ground;
+			LayerMask groundLayerMask = 1 << (int)TBConstants.Layers.Ground;
 			RaycastHit tbhit = new RaycastHit();
 	
-			if (Physics.Raycast(ray,out tbhit,1000,topLayerMask))
+			if (Physics.Raycast(ray,out tbhit,1000,groundLayerMask))
 			{
 				float carAngle = MyTransform.rotation.eulerAngles.y;
 				
@@ -227,9 +227,9 @@ public class TBCarExternalInputTouch : CarExternalInput
 				Vector3 carposition = transform.position;
 				carposition.y = aimPoint.y;
 				
-				Quaternion targetAngle = Quaternion.LookRotation(aimPoint - carposition, Vector3.up);
+				Quaternion touchRotation = Quaternion.LookRotation(aimPoint - carposition, Vector3.up);
 				
-				float angle = Quaternion.Angle(MyTransform.rotation, targetAngle);
+				float angle = Quaternion.Angle(MyTransform.rotation, touchRotation);
 				float distance = Vector3.Distance(MyTransform.position, aimPoint);
 				
 				// A touch more than 105° off the heading and more than 3 units away means reverse.
@@ -238,7 +238,7 @@ public class TBCarExternalInputTouch : CarExternalInput
 				if (angle > TOUCHES_FORWARD_ANGLE  && distance > 3)
 				{
 					Quaternion orientation = Quaternion.AngleAxis(180 , Vector3.up);
-					targetAngle *= orientation;
+					touchRotation *= orientation;
 					
 					driveDirection = -1;
 					carAngle += 180;
@@ -254,8 +254,8 @@ public class TBCarExternalInputTouch : CarExternalInput
 				
 				Quaternion targetRotation = Quaternion.LookRotation(tbhit.point - carposition);
 				
-				float targetAngle1 = targetRotation.eulerAngles.y;
-				float delta = targetAngle1 - carAngle;
+				float targetYaw = targetRotation.eulerAngles.y;
+				float delta = targetYaw - carAngle;
 				
 				// Wraps delta into -180..180. It is negated in reverse because steering inverts
 				// when backing up.
@@ -376,9 +376,9 @@ public class TBCarExternalInputTouch : CarExternalInput
 		Vector3 endPosition = MyTransform.position + new Vector3(0,3.2f,0);
 		
 		float animTime = 0.8f;
-		float addForce = 10000f;
+		float endForce = 10000f;
 		
-		StartCoroutine(AnimateCarToUnstuck (startRot,endRot,MyTransform.position,endPosition,animTime,addForce));
+		StartCoroutine(AnimateCarToUnstuck (startRot,endRot,MyTransform.position,endPosition,animTime,endForce));
 		resetTimer = 0;
 		stuckWithWheelsUpTimer = 0;
 		stuckWithWheelsDownTimer = 0;
@@ -388,7 +388,7 @@ public class TBCarExternalInputTouch : CarExternalInput
 								 Vector3 startPosition, Vector3 endPosition, 
 								 float seconds, float endForce)
 	{
-		float timeBeforeFrame = Time.time;
+		float animStartTime = Time.time;
 		float timeSinceAnimStart = 0;
 		
 		MyTransform.rigidbody.isKinematic = true;
@@ -403,7 +403,7 @@ public class TBCarExternalInputTouch : CarExternalInput
 			MyTransform.rotation = Quaternion.Lerp(startRot,endRot,lerpFactor);
 			MyTransform.position = Vector3.Lerp(startPosition,endPosition,lerpFactor);
 			
-			timeSinceAnimStart = Time.time - timeBeforeFrame;
+			timeSinceAnimStart = Time.time - animStartTime;
 			yield return null;
 		}
 		
@@ -436,10 +436,10 @@ public class TBCarExternalInputTouch : CarExternalInput
 		
 		foreach(Collider c in colliders)
 		{
-			bool b = false;
-			if (colliderTriggerStates.TryGetValue(c,out b))
+			bool wasTrigger = false;
+			if (colliderTriggerStates.TryGetValue(c,out wasTrigger))
 			{
-				c.isTrigger = b;
+				c.isTrigger = wasTrigger;
 			}
 		}
 	}

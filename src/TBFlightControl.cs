@@ -17,7 +17,7 @@ public class TBFlightControl : MonoBehaviour
 	string carWingsIn = "carwingsIn";
 	string carWingsFly = "carwingsFly";
 	
-	float shutDownTime = 0f;
+	float lastSteerTime = 0f;
 	
 	bool wingsAreOut = false;
 	bool fadingIn = false;
@@ -54,8 +54,7 @@ public class TBFlightControl : MonoBehaviour
 			return;
 
 
-		float currentTime = Time.time;
-		if(hasWings && !wingsAreOut && currentTime - lastWingActivationTime > 1f)
+		if(hasWings && !wingsAreOut && Time.time - lastWingActivationTime > 1f)
 		{
 			hasWings = false;
 			return;
@@ -79,7 +78,7 @@ public class TBFlightControl : MonoBehaviour
 				MeldaToSettings.musicPlayer.startFlightMode();
 			}
 			
-			// If either of these statements are true, the wingsOut animation has just finished!
+			// If neither animation is playing, the wingsOut animation has just finished!
 			if(wingsAreOut && !car_wings.IsPlaying(carWingsOut) && !car_wings.IsPlaying(carWingsFly))
 			{
 				car_wings.Play(carWingsFly);
@@ -160,13 +159,13 @@ public class TBFlightControl : MonoBehaviour
 		
 		double halfScreenWidth = Screen.width * 0.5;
 
-		float lerp = (-1f + (float)(Input.mousePosition.x / halfScreenWidth));
+		float steerAmount = (-1f + (float)(Input.mousePosition.x / halfScreenWidth));
 		
 		Quaternion curCarRot = MeldaToSettings.ActiveCar().transform.localRotation;
-		Quaternion targetCarRot = Quaternion.Euler(new Vector3(-10f, curCarRot.eulerAngles.y + (turnSpeed * lerp), -carRoll * lerp));
+		Quaternion targetCarRot = Quaternion.Euler(new Vector3(-10f, curCarRot.eulerAngles.y + (turnSpeed * steerAmount), -carRoll * steerAmount));
 		
-		MyTransform.localRotation = Quaternion.Lerp(curCarRot, targetCarRot, (Time.time-shutDownTime) * lerpSpeed);
-		shutDownTime = Time.time;
+		MyTransform.localRotation = Quaternion.Lerp(curCarRot, targetCarRot, (Time.time-lastSteerTime) * lerpSpeed);
+		lastSteerTime = Time.time;
 	}
 	
 	

@@ -88,15 +88,15 @@ public class TBHoming : MonoBehaviour {
 		// Non-living objects spread TBHoming to every child rigidbody.
 		if (MyLivingObject == null) {
 
-			Rigidbody[] body = GetComponentsInChildren<Rigidbody>();
+			Rigidbody[] bodies = GetComponentsInChildren<Rigidbody>();
 
-			foreach (Rigidbody childBody in body) {
-				TBHoming test = childBody.gameObject.GetComponent<TBHoming>();
-				if (!test) {
+			foreach (Rigidbody childBody in bodies) {
+				TBHoming childHoming = childBody.gameObject.GetComponent<TBHoming>();
+				if (!childHoming) {
 					// AddComponent runs the new component's Awake at once, so that Awake sees the
 					// default multiplier, not the copied one.
-					test = childBody.gameObject.AddComponent<TBHoming>();
-					test.additiveGravityMultiplier = additiveGravityMultiplier;
+					childHoming = childBody.gameObject.AddComponent<TBHoming>();
+					childHoming.additiveGravityMultiplier = additiveGravityMultiplier;
 				}
 			}
 			
@@ -107,7 +107,7 @@ public class TBHoming : MonoBehaviour {
 				// Random start offsets stagger the checks across objects; each check repeats once
 				// per second.
 				InvokeRepeating("CheckSleep", Random.value, 1);
-				if ((int) TBSystemSettings.DeviceLevel > 2 && bIsLevel && MyLivingObject == null && !NoExtraGravity)
+				if (TBSystemSettings.DeviceLevel >= TBSystemSettings.Device_Performance.High && bIsLevel && MyLivingObject == null && !NoExtraGravity)
 					InvokeRepeating("ExtraPhysics", Random.value, Time.fixedDeltaTime);
 			}
 		
@@ -166,8 +166,8 @@ void CheckSleep () {
 		if (!TBEditor.isEditing && MyRB != null && !MyRB.IsSleeping() && !shouldSleep && !IsAnimating)
 			MyRB.AddForce(Physics.gravity*additiveGravityMultiplier, ForceMode.Acceleration);
 
-		// Stops itself if the device level drops below 3.
-		if ((int) TBSystemSettings.DeviceLevel < 3)
+		// Stops itself if the device level drops below High.
+		if (TBSystemSettings.DeviceLevel < TBSystemSettings.Device_Performance.High)
 			CancelInvoke("ExtraPhysics");
 	}
 

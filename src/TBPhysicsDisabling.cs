@@ -86,8 +86,7 @@ public class TBPhysicsDisabling : MonoBehaviour {
 			Vector3 pos = transform.position;
 			Quaternion rot = transform.rotation;			
 			if(pos == oldPos && rot == oldRot && rb != null){
-				Vector3 testPos = rb.transform.position;
-				if(testPos.y < 0.3){					
+				if(rb.transform.position.y < 0.3){					
 					if((TBUtilities.ApproxEqual(rb.transform.up, Vector3.up, 0.1f)) || TBUtilities.ApproxEqual(rb.transform.forward, Vector3.up, 0.1f)){
 						rb.isKinematic = true;
 						keepWatching = false;

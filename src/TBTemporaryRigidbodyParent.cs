@@ -11,7 +11,7 @@ public class TBTemporaryRigidbodyParent : MonoBehaviour
 	private void Awake()
 	{
 		Bounds overallBounds = new Bounds();
-		bool firstBounds = false;
+		bool hasBounds = false;
 
 		innerRigidbodies = gameObject.GetComponentsInChildren<Rigidbody>();
 		foreach (Rigidbody rigid in innerRigidbodies)
@@ -19,10 +19,10 @@ public class TBTemporaryRigidbodyParent : MonoBehaviour
 			rigid.isKinematic = true;
 			Bounds b = rigid.gameObject.renderer.bounds;
 			Debug.Log("Found inner box: " + b.center + " " + b.extents);
-			if (!firstBounds)
+			if (!hasBounds)
 			{
 				overallBounds = b;
-				firstBounds = true;
+				hasBounds = true;
 			}
 			else
 			{
@@ -30,32 +30,31 @@ public class TBTemporaryRigidbodyParent : MonoBehaviour
 			}
 		}
 
-		float collidersStart = 1000000000.0f;
+		float lowestColliderY = 1000000000.0f;
 		foreach (Rigidbody rigid in innerRigidbodies)
 		{
-			Collider collider = rigid.gameObject.collider;
-			Bounds b = collider.bounds;
+			Bounds b = rigid.gameObject.collider.bounds;
 			float y = b.min.y;
 			Debug.Log("y for " + rigid.gameObject + " is " + y);
-			if (y < collidersStart)
+			if (y < lowestColliderY)
 			{
-				collidersStart = y;
+				lowestColliderY = y;
 			}
 		}
 
 		// Alright, time to attach a rigidbody
 		Rigidbody rb = (Rigidbody)gameObject.AddComponent("Rigidbody");
 		rb.isKinematic = false;
-		if (collidersStart != 1000000000.0f)
+		if (lowestColliderY != 1000000000.0f)
 		{
-			Debug.Log("making new collider at height " + collidersStart);
+			Debug.Log("making new collider at height " + lowestColliderY);
 			BoxCollider boxCollider = (BoxCollider)gameObject.AddComponent("BoxCollider");
 			Debug.Log("new box collider center " + boxCollider.center + ", size " + boxCollider.size);
 			// Spans the inner boxes, from the lowest collider up to the top of their renderers.
 			Vector3 center = overallBounds.center;
-			center.y = (collidersStart + overallBounds.max.y) * 0.5f;
+			center.y = (lowestColliderY + overallBounds.max.y) * 0.5f;
 			boxCollider.center = transform.InverseTransformPoint(center);
-			boxCollider.size = new Vector3(overallBounds.size.x, overallBounds.max.y - collidersStart, overallBounds.size.z);
+			boxCollider.size = new Vector3(overallBounds.size.x, overallBounds.max.y - lowestColliderY, overallBounds.size.z);
 			Debug.Log("new box collider center " + boxCollider.center + ", size " + boxCollider.size);
 		}
 	}

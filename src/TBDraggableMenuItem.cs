@@ -14,35 +14,35 @@ public class TBDraggableMenuItem : TBDraggable
 	
 	override protected TBDraggable DraggingObject(TBGUIController.VirtualTouch newTouch)
 	{
-		GameObject child = Instantiate(Resources.Load(prefabName, typeof(GameObject)), transform.position, transform.rotation) as GameObject;
+		GameObject newObject = Instantiate(Resources.Load(prefabName, typeof(GameObject)), transform.position, transform.rotation) as GameObject;
 		
 		Ray screenRay = Camera.mainCamera.ScreenPointToRay(newTouch.position);
-		var layerMask = 256;
+		var layerMask = 1 << (int)TBConstants.Layers.Ground;
 		RaycastHit hit;
 		if (Physics.Raycast(screenRay, out hit, 1000, layerMask)) 
 		{
 			Vector3 newPos = hit.point;
 			newPos.y += HeightOffsetForNewObjects;
-			child.transform.position = newPos;
+			newObject.transform.position = newPos;
 		} 
 				
-		if (child.rigidbody == null) {
-			child.AddComponent("TBTemporaryRigidbodyParent");
+		if (newObject.rigidbody == null) {
+			newObject.AddComponent("TBTemporaryRigidbodyParent");
 		}
-		if (child.GetComponent("TBDraggable") == null) {
-			child.AddComponent("TBDraggable");
+		if (newObject.GetComponent("TBDraggable") == null) {
+			newObject.AddComponent("TBDraggable");
 			draggingWithTemporaryDraggable = true;
 		}
 		
 		
-		RigidbodyConstraints constraints = child.rigidbody.constraints;
+		RigidbodyConstraints constraints = newObject.rigidbody.constraints;
 		constraints = constraints | RigidbodyConstraints.FreezePositionY; // 4 == RigidbodyConstraints.FreezePositionY
-		child.rigidbody.constraints = constraints;
+		newObject.rigidbody.constraints = constraints;
 		
-		controller.adjustMenuAfterObjectDrag(child); // for the TBToolbar to put objects on the dock if the toggle is on.
+		controller.adjustMenuAfterObjectDrag(newObject); // for the TBToolbar to put objects on the dock if the toggle is on.
 		
 
-		return child.GetComponent("TBDraggable") as TBDraggable;
+		return newObject.GetComponent("TBDraggable") as TBDraggable;
 	}
 	
 	override protected void DragBegin(TBGUIController.VirtualTouch newTouch) {
@@ -51,7 +51,7 @@ public class TBDraggableMenuItem : TBDraggable
 		// check for an initial 'hit' so panning on the menu doesn't trigger a drag.
 		guiCamera = controller.gameObject.GetComponent<Camera>();
 		Ray screenRay = guiCamera.ScreenPointToRay(newTouch.position);
-		var layerMask = 512;
+		var layerMask = 1 << (int)TBConstants.Layers.GUIObject;
 		RaycastHit hit;
 		if (Physics.Raycast(screenRay, out hit, 100, layerMask)) 
 		{

@@ -126,12 +126,10 @@ public class TBDraggableShelf : TBIDraggable {
 	void FixedUpdate() {
 		if (dragHandle) {
 			
-			float t = Time.fixedDeltaTime;
-			
 			// this gets the drag object to lerp to wherever it's supposed to be.				
-			float c = t * tbMainCamera.smoothing;
-			Vector3 newpos = dragHandle.transform.position;				
-			dragHandle.transform.position = Vector3.Lerp(newpos, dragHandleTargetPos, c);
+			float lerpFactor = Time.fixedDeltaTime * tbMainCamera.smoothing;
+			Vector3 currentPos = dragHandle.transform.position;
+			dragHandle.transform.position = Vector3.Lerp(currentPos, dragHandleTargetPos, lerpFactor);
 			
 			if (!isDragging && Vector3.Distance(dragHandle.transform.position, dragHandleTargetPos) < 0.1) {
 				Destroy(dragHandle);

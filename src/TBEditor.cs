@@ -608,9 +608,9 @@ public class TBEditor : MonoBehaviour
 
 		while(carTransform.position.y < liftHeight)
 		{
-			Vector3 r = carTransform.position;
-			r.y = Mathf.Min(r.y + (Time.deltaTime * liftSpeed), liftHeight);
-			carTransform.position = r;
+			Vector3 pos = carTransform.position;
+			pos.y = Mathf.Min(pos.y + (Time.deltaTime * liftSpeed), liftHeight);
+			carTransform.position = pos;
 			yield return null;
 		}
 
@@ -732,7 +732,6 @@ public class TBEditor : MonoBehaviour
 		
 		buttonInputSystemBusy = true;
 		
-		Vector3 newCarPos = mainCam.transform.position;
 		GameObject car = MeldaToSettings.ActiveCar();
 		Vector3 carPos = mainCam.transform.position;
 		carPos.y = car.transform.position.y;

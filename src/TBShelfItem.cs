@@ -190,22 +190,22 @@ public class TBShelfItem : TBGUIElement{
 		}
 		// finding a good position for the newly placed object:
 				
-		Vector3 canvasLocation = transform.position;		
-		// 2. Raycast through the current object's center through the mouse position
+		Vector3 spawnPosition = transform.position;		
+		// Raycast from the main camera through the mouse position
 		Ray mouseCameraRay = UnityEngine.Camera.mainCamera.ScreenPointToRay(mousePos);
 		// we do this only for the real world objects		
-		int mask = 256;
+		int mask = 1 << (int)TBConstants.Layers.Ground;
 		RaycastHit hitInfo;
 		if(Physics.Raycast(mouseCameraRay, out hitInfo, 1000, mask)){
 			Vector3 hitPoint = hitInfo.point;
 			hitPoint -= mouseCameraRay.direction * HeightOffsetForNewObjects;
-			canvasLocation = hitPoint;
+			spawnPosition = hitPoint;
 		} else {
-			// 3. intersect with horizontal plane through world zero
+			// intersect with horizontal plane through world zero
 			Plane horizontalPlane = new Plane(Vector3.up, Vector3.zero);
 			float enter = 0;
 			if(horizontalPlane.Raycast(mouseCameraRay, out enter)){
-				canvasLocation = mouseCameraRay.origin + mouseCameraRay.direction * enter
+				spawnPosition = mouseCameraRay.origin + mouseCameraRay.direction * enter
 					- mouseCameraRay.direction * HeightOffsetForNewObjects;
 			}
 		}
@@ -214,7 +214,7 @@ public class TBShelfItem : TBGUIElement{
 		
 		Quaternion rotation = Quaternion.Euler(new Vector3(0, 180, 0));
 		
-			GameObject newObject = InstantiatePrefabFromConfig(myConfig, curPrefabIndex, canvasLocation, rotation);
+			GameObject newObject = InstantiatePrefabFromConfig(myConfig, curPrefabIndex, spawnPosition, rotation);
 
 			curPrefabIndex++;
 			

@@ -325,7 +325,7 @@ public class TBGUIController : MonoBehaviour
 		{
 			Ray ray = Camera.mainCamera.ScreenPointToRay(newTouch.position);
 			RaycastHit hit;
-			LayerMask layermask = (1 << 9);
+			LayerMask layermask = (1 << (int)TBConstants.Layers.GUIObject);
 			LayerMask inverseLayermask = ~layermask;
 			if (Physics.Raycast(ray, out hit, 1000, inverseLayermask))
 			{

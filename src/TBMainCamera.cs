@@ -352,7 +352,7 @@ public class TBMainCamera : MonoBehaviour {
             Ray topRay = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F,1,0));
             Ray bottomRay = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F,0,0));
             LayerMask maskActualGround = (1 << 15);
-            LayerMask maskVisibleGround = (1 << 8);
+            LayerMask maskVisibleGround = (1 << (int)TBConstants.Layers.Ground);
             RaycastHit[] visibleGroundHits = Physics.RaycastAll(topRay,1000,maskVisibleGround);
             RaycastHit[] actualGroundHits = Physics.RaycastAll(bottomRay,1000,maskActualGround);
             float depthDistance;
@@ -406,7 +406,7 @@ public class TBMainCamera : MonoBehaviour {
 
     float NearestVisibleGroundPointDistance() {
 
-        LayerMask maskVisibleGround = (1 << 8);
+        LayerMask maskVisibleGround = (1 << (int)TBConstants.Layers.Ground);
 
         Ray bottomRay = Camera.mainCamera.ViewportPointToRay(new Vector3(0.5F, 0,0));
 
